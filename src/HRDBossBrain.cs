@@ -1281,12 +1281,12 @@ public class HRDBossBrain : HRDEntityBrain {
                 // back to stored sync IDs and resolves each through the net manager. Any ID with
                 // no local object leaves a null entry at that index.
                 Transform[] targets = null;
-                bool success = Machine.Recall<Transform[]>(ObjectiveTag.InProximity.ToString(), out targets);
+                bool success = Machine.Recall<Transform[]>(ObjectiveTag.InProximity.ToString(), ref targets);
 
                 if (!success)
                 {
-                    ulong[] tids;
-                    success = Machine.Recall<ulong[]>(ObjectiveTag.InProximity.ToString(), out tids);
+                    ulong[] tids = null;
+                    success = Machine.Recall<ulong[]>(ObjectiveTag.InProximity.ToString(), ref tids);
                     if (success)
                     {
                         int count = tids.Length;

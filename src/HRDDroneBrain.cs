@@ -93,7 +93,7 @@ public class HRDDroneBrain : HRDEntityBrain, IInteractableUser
 	{
 		object data = null;
 		// The callback fires only when the inventory actually held the requested item.
-		if (entityData.GetItem (req, out data)) {
+		if (entityData.GetItem (req, ref data)) {
 			callback (req, data);
 		}
 		ChangeState (StateType.Navigate);

@@ -31,6 +31,9 @@ public enum DamageType {
     Boss = 3,
     Heal = 4,
     AreaDamage = 5,
+    OneTimeDealtByNPC = 6,
+    Missile = 7,
+    Environment = 8,
 }
 
 public enum DisconnectReason {
@@ -158,6 +161,7 @@ public enum InteractType {
 /// </summary>
 [Flags]
 public enum InteractableRequrement {
+    None = 0,
     Parts = 1,
     Charge = 2,
     HealthOne = 4,
@@ -232,6 +236,7 @@ public enum StateType {
 /// </summary>
 [Flags]
 public enum SyncContext {
+    None = 0,
     ServerSync = 2,
     ClientSync = 4,
     ServerSim = 8,

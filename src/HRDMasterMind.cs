@@ -15,9 +15,9 @@ public class HRDMasterMind : MonoBehaviour
 	// Use this for initialization
 	private void Start ()
 	{
-	    // Waves are scheduled only by the simulation side; every other side removes this
+	    // Waves are scheduled only on the server, where the spawners run; every other side removes this
 	    // component.
-	    if (Singleton<HRDNetManager>.Instance.NetType != HRDNetType.LobbySimulation)
+	    if (Singleton<HRDNetManager>.Instance.NetType != HRDNetType.Server)
 	    {
 	        Destroy(this);
 	        return;

@@ -141,9 +141,9 @@ public class HRDMissileController : MonoBehaviour
             {
                 ID = entdata.ID,
                 Damage = damage,
-                DamageContext = HRDDamageContext.Missile                
+                DamageContext = (int)DamageType.Missile                
             };
-            data.Context = Context;
+            data.Context = (byte)Context;
             Singleton<HRDNetManager>.Instance.SendCompactMessage(data);
         }
         // Not reached when the target has no HRDEntityData, so the missile keeps flying.

@@ -33,7 +33,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
     {
         _lobbyClient.Connect(clientData.LobbyIP, (int)clientData.LobbyPort);
 
-        if(clientData.CurrentStatus == HRDGameStatus.Unknown)
+        if(clientData.CurrentStatus == HRDGameStatus.NotConnected)
         {
             clientData.CurrentStatus = HRDGameStatus.Standby;
         }
@@ -215,7 +215,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
                 _status = HRDNetStatus.Connecting;
                 _reconnectTime = clientData.ReconnectTime;
 
-                if (_lobbyClient.isConnected && clientData.CurrentStatus == HRDGameStatus.Unknown)
+                if (_lobbyClient.isConnected && clientData.CurrentStatus == HRDGameStatus.NotConnected)
                 {
                     clientData.CurrentStatus = HRDGameStatus.Standby;
                 }

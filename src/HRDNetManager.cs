@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 /// Scene singleton that chooses and drives the network handler for the configured role and holds
 /// the spawn table.
 /// </summary>
-public class HRDNetManager : Singleton<HRDNetManager> {
+public partial class HRDNetManager : Singleton<HRDNetManager> {
 
     private iHRDNetHandler _handler;
 

@@ -1,18 +1,6 @@
 using System;
 using UnityEngine;
 
-public enum ObjectiveTag
-{
-    None,
-    Attack,
-    Heal,
-    Create,
-    Dodge,
-    Evade,
-    Flock,
-    Flee
-}
-
 
 /// <summary>
 /// Level is runtime state reset from InitialLevel; Logic decides both eligibility and the action.
@@ -35,9 +23,9 @@ public class HRDObjective
 
     public bool Think(HRDEntityBrain brain)
     {
-        // A DontThink objective is restored to InitialLevel whenever it is explicitly thought
+        // A None objective is restored to InitialLevel whenever it is explicitly thought
         // about.
-        if (Level == ObjectiveLevel.DontThink)
+        if (Level == ObjectiveLevel.None)
             Level = InitialLevel;
         return Logic.Think(this, brain);
     }

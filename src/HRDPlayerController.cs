@@ -110,7 +110,7 @@ public class HRDPlayerController : MonoBehaviour, IInteractableUser {
 		if (int.TryParse(args[0] as string,out stateType))
 		{
 			HRDGameState state = (HRDGameState)stateType;
-			if (state != HRDGameState.Free)
+			if (state != HRDGameState.Ingame)
 			{
 				gameover = true;
 			}

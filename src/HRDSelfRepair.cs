@@ -23,7 +23,7 @@ public class HRDSelfRepair : MonoBehaviour {
 	// Update is called once per frame
 	void Update ()
 	{
-		if (Singleton<HRDNetManager>.Instance.NetType == NetManagerType.Server)
+		if (Singleton<HRDNetManager>.Instance.NetType == HRDNetType.Server)
 		{
 			if (!brain.IsAlive())
 			{

@@ -1,4 +1,3 @@
-using LinqTools;
 using UnityEngine;
 
 

@@ -205,7 +205,7 @@ public class HRDSuicideMinionBrain : HRDEntityBrain
             }
             var killSyncData = new KillSyncData();
             killSyncData.ID = ID;
-            killSyncData.Context = SyncContext.ClientSync | SyncContext.ServerSim;
+            killSyncData.Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim);
             Singleton<HRDNetManager>.Instance.SendCompactMessage(killSyncData);
             // The object lingers 2 seconds after the kill sync is sent before it is destroyed.
             GameObject.Destroy(Machine.gameObject, 2);

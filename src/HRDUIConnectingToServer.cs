@@ -46,9 +46,9 @@ public class HRDUIConnectingToServer:MonoBehaviour
         if(int.TryParse(args[0] as string, out state))
         {
             HRDGameState _state = (HRDGameState)state;
-            // Any state other than InProgress counts as the game being over, and the overlay stays
+            // Any state other than Ingame counts as the game being over, and the overlay stays
             // hidden from then on.
-            if (_state != HRDGameState.InProgress)
+            if (_state != HRDGameState.Ingame)
             {
                 gameover = true;
             }

@@ -46,9 +46,9 @@ public class HRDVolitionController : MonoBehaviour {
                     var valid = this.Objectives.
                         Where(x =>
                         {
-                            // Objectives at or below DontThink are skipped unless something raises
+                            // Objectives at or below None are skipped unless something raises
                             // their Level.
-                            if (x.Level <= ObjectiveLevel.DontThink)
+                            if (x.Level <= ObjectiveLevel.None)
                             {
                                 return false;
                             }

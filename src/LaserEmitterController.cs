@@ -203,9 +203,9 @@ public class LaserEmitterController : MonoBehaviour
                         {
                             ID = targetEntity.ID,
                             Damage = damageToPlayerPerHit,
-                            DamageContext = (int)DamageContext.OneTimeDealtByNPC
+                            DamageContext = (int)DamageType.OneTimeDealtByNPC
                         };
-                        data.Context = SyncContext.ClientSync | SyncContext.ServerSim;
+                        data.Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim);
                         Singleton<HRDNetManager>.Instance.SendCompactMessage(data);
                     }
                 }

@@ -107,8 +107,8 @@ public class MissileReticleController : MonoBehaviour
                 DamageSyncData d = new DamageSyncData();
                 d.ID = ed.ID;
                 d.Damage = damageToPlayerPerHit;
-                d.DamageContext = DMG_Context.Environment;
-                d.Context = Context;
+                d.DamageContext = (int)DamageType.Environment;
+                d.Context = (byte)Context;
                 Singleton<HRDNetManager>.Instance.SendCompactMessage(d);
             }
         }

@@ -1,21 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum StateType
-{
-    Idle,
-    Moving,
-    Dead,
-    Spawn,
-    Engaged,
-    AttackPrimary,
-    AttackAuxillary,
-    ReceiveHit,
-    Interact,
-    Mechanic,
-    InteractMech,
-}
-
 public abstract class iHRDState
 {
     public abstract StateType State { get; }
@@ -31,7 +16,7 @@ public abstract class iHRDBrain : MonoBehaviour
 
     protected iHRDState _currentStateObj;
     /// <summary>
-    /// Defaults to Idle, the first enum value, so ChangeState(Idle) before any state is entered
+    /// Defaults to Unknown, the first enum value, so ChangeState(Unknown) before any state is entered
     /// returns true without entering anything.
     /// </summary>
     protected StateType _currentState;

@@ -45,7 +45,8 @@ public class TempPlayerGoto : MonoBehaviour {
 
                     } else {
 
-                        HRDPlayerBrain player = Singleton<HRDNetManager>.Instance.GetSyncObject(HRDNetClient.PlayerID) as HRDPlayerBrain;
+                        GameObject playerObject = Singleton<HRDNetManager>.Instance.GetSyncObject(HRDNetClient.PlayerID);
+                        HRDPlayerBrain player = playerObject != null ? playerObject.GetComponent<HRDPlayerBrain>() : null;
 
                         if (agentTest != null) {
                             agentTest.SetDestination(hit.point);

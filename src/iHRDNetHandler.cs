@@ -18,8 +18,8 @@ public abstract class iHRDNetHandler {
 	/// Keyed by object ID and message flag, so each object has at most one pending message of each
 	/// type per send.
 	/// </summary>
-	protected Dictionary<Tuple<ulong, short>, HRDMessageBase> _messageBucket = new Dictionary<Tuple<ulong, short>, HRDMessageBase>(500);
-    protected Dictionary<Tuple<ulong, short>, HRDMessageBase> _deltaMap = new Dictionary<Tuple<ulong, short>, HRDMessageBase>(500);
+	protected Dictionary<Unitilities.Tuples.Tuple<ulong, short>, HRDMessageBase> _messageBucket = new Dictionary<Unitilities.Tuples.Tuple<ulong, short>, HRDMessageBase>(500);
+    protected Dictionary<Unitilities.Tuples.Tuple<ulong, short>, HRDMessageBase> _deltaMap = new Dictionary<Unitilities.Tuples.Tuple<ulong, short>, HRDMessageBase>(500);
     protected List<HRDMessageBase> _normalizedBucket = new List<HRDMessageBase>(500);
     protected HRDNetManager Manager;
     public static bool _tickTock = false;
@@ -31,8 +31,8 @@ public abstract class iHRDNetHandler {
 
     public abstract void Initialize(HRDNetManager manager);
     public abstract void Uninitialize();
-    public abstract GameObject SpawnObject(HRDSpawnID spawn_id, Vector3 position, Quaternion rotation);
-    public abstract GameObject GetSyncObject(ulong id);
+    public virtual GameObject SpawnObject(HRDSpawnID spawn_id, Vector3 position, Quaternion rotation) { return null; }
+    public virtual GameObject GetSyncObject(ulong id) { return null; }
 
     public abstract ulong ControlID { get; }
     public abstract string Name { get; }
@@ -52,7 +52,7 @@ public abstract class iHRDNetHandler {
     /// </summary>
     public virtual void SendCompactMessage(HRDMessageBase msg) {
         HRDMessageBase compactmsg;
-        var searchtuple = new Tuple<ulong, short>(msg.GetID(), msg.GetFlag());
+        var searchtuple = new Unitilities.Tuples.Tuple<ulong, short>(msg.GetID(), msg.GetFlag());
         if(_messageBucket.TryGetValue(searchtuple, out compactmsg)) {
 
             if(compactmsg != msg) {
@@ -80,7 +80,7 @@ public abstract class iHRDNetHandler {
     /// </summary>
     public void UnregisterObject(UInt64 id) {
 		
-        List<Tuple<ulong, short>> removelist = new List<Tuple<ulong, short>>();
+        List<Unitilities.Tuples.Tuple<ulong, short>> removelist = new List<Unitilities.Tuples.Tuple<ulong, short>>();
         foreach (var delta in _deltaMap.Keys) {
             if(delta.first == id) {
                 removelist.Add(delta);
@@ -124,7 +124,7 @@ public abstract class iHRDNetHandler {
                 continue;
             }
 
-            var dtu = new Tuple<ulong, short>(sid, current.GetFlag());
+            var dtu = new Unitilities.Tuples.Tuple<ulong, short>(sid, current.GetFlag());
             // The first state of an object is always sent; later ones only when ComputeDelta
             // reports a change. The stored state is replaced either way.
             if (_deltaMap.TryGetValue(dtu, out delta)) {

@@ -1,0 +1,14 @@
+// Stand-in for Unity's maths types: UnityEngine.Ray. As in Unity, the direction is normalized
+// when the ray is built and whenever it is set.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        Vector3 m_Origin, m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+        public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
+        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+    }
+}

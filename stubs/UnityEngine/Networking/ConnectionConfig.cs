@@ -1,0 +1,31 @@
+// Stand-in for Unity's UNET networking (plain, real TCP on loopback): configuration and error codes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+    /// <summary>Channels are recorded only: every message travels in order over one TCP stream.</summary>
+    public class ConnectionConfig
+    {
+        private readonly List<QosType> m_Channels = new List<QosType>();
+
+        public byte AddChannel(QosType value)
+        {
+            m_Channels.Add(value);
+            return (byte)(m_Channels.Count - 1);
+        }
+    }
+
+    public enum QosType
+    {
+        Unreliable, UnreliableFragmented, UnreliableSequenced, Reliable, ReliableFragmented,
+        ReliableSequenced, StateUpdate, ReliableStateUpdate, AllCostDelivery,
+        UnreliableFragmentedSequenced, ReliableFragmentedSequenced
+    }
+
+    public enum NetworkError
+    {
+        Ok, WrongHost, WrongConnection, WrongChannel, NoResources, BadMessage, Timeout,
+        MessageToLong, WrongOperation, VersionMismatch, CRCMismatch, DNSFailure, UsageError
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class Settings
+{
+    string Path { get { return Application.persistentDataPath + "/projecthorde.config"; } }
+
+    [Fact]
+    public void J27_SettingsSurviveSaveAndLoad()
+    {
+        var id = Guid.NewGuid();
+        HRDGameUtils.Settings = new HRDGameSettings { Nickname = "Rook", LastWeapon = HRDWeaponType.Shotgun, LastColor = HRDColorID.Green, LastMatchID = id, MasterVolume = 0.3f, MusicVolume = 0.2f, SoundFXVolume = 0.1f };
+        HRDGameUtils.SaveSettings();
+        HRDGameUtils.Settings = new HRDGameSettings();
+        HRDGameUtils.LoadSettings();
+
+        var s = HRDGameUtils.Settings;
+        Assert.Equal(("Rook", HRDWeaponType.Shotgun, HRDColorID.Green, id), (s.Nickname, s.LastWeapon, s.LastColor, s.LastMatchID));
+        Assert.Equal((0.3f, 0.2f, 0.1f), (s.MasterVolume, s.MusicVolume, s.SoundFXVolume));
+    }
+
+    [Fact]
+    public void J27_MissingOrBrokenFileKeepsSettings()
+    {
+        var kept = new HRDGameSettings { Nickname = "Kept" };
+        File.Delete(Path);
+        HRDGameUtils.Settings = kept;
+        HRDGameUtils.LoadSettings();
+        Assert.Same(kept, HRDGameUtils.Settings);
+
+        File.WriteAllText(Path, "<HRDGameSettings><Nickname>");
+        HRDGameUtils.LoadSettings();
+        Assert.Same(kept, HRDGameUtils.Settings);
+    }
+}

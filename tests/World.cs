@@ -1,0 +1,60 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The engine world the tests share: one program at a time, loaded through the host.</summary>
+public static class World
+{
+    /// <summary>Clears the world, sets the command line the scripts read, and loads a program's first scene.</summary>
+    public static void Start(string program, params string[] args)
+    {
+        Reset(args);
+        SceneManager.LoadScene(HostScenes.Register(program));
+    }
+
+    public static void Reset(params string[] args)
+    {
+        EngineLoop.Reset();
+        SetArgs(args);
+    }
+
+    public static void SetArgs(params string[] args)
+    {
+        var all = new string[args.Length + 1];
+        all[0] = "host";
+        args.CopyTo(all, 1);
+        typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, all);
+    }
+
+    public static void Step(int frames = 1, float dt = 1f / 30f)
+    {
+        for (int i = 0; i < frames; i++) EngineLoop.Step(dt);
+    }
+
+    /// <summary>Steps frames until the condition holds (network replies arrive between frames).</summary>
+    public static void StepUntil(Func<bool> condition, float seconds = 10f, float dt = 1f / 30f)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("condition not met");
+            EngineLoop.Step(dt);
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    public static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port < 32768 ? port : FreePort();
+    }
+}
