@@ -158,7 +158,7 @@ public class BulletReticleController : MonoBehaviour
                     Damage = damageToPlayerPerHit,
                     DamageContext = (int)DamageType.OneTimeDealtByNPC
                 };
-                data.Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim);
+                data.Context = (byte)(SyncContext.ClientSim | SyncContext.ServerSim);
                 Singleton<HRDNetManager>.Instance.SendCompactMessage(data);
             }
         }

@@ -401,12 +401,12 @@ public class HRDBossBrain : HRDEntityBrain {
                 {
                     Quaternion previousRotation = energyballShooter.transform.rotation;
                     // The sign of the step comes from the direction enum cast to int. The loop
-                    // ends once the accumulated step reaches spinAngle.
+                    // ends once the accumulated turn reaches spinAngle, either way.
                     float spin = (Time.deltaTime * instruction.spinSpeed * (int)instruction.direction);
                     Quaternion rot = Quaternion.AngleAxis(spin, Vector3.up);
                     energyballShooter.transform.Rotate(Vector3.up, spin);
                     SetAiming((rot) * Vector3.forward);
-                    degreesSpun += spin;
+                    degreesSpun += Quaternion.Angle(previousRotation, energyballShooter.transform.rotation);
                     yield return null;
                 }
                 // The firing coroutine loops forever, so it must be stopped explicitly when the
@@ -937,7 +937,7 @@ public class HRDBossBrain : HRDEntityBrain {
         reticle.PrepareAttack(instruction.radius);
         // Chasing and timing are handed over to the reticle itself. This coroutine ends right
         // away.
-        reticle.StartHoming(target, instruction.speed, instruction.duration, instruction.delayBeforeDealingDamage);
+        reticle.StartHoming(target, instruction.speed, instruction.attackDuration, instruction.delayBeforeDealingDamage);
         yield break;
     }
 
@@ -1306,11 +1306,11 @@ public class HRDBossBrain : HRDEntityBrain {
 
                 if (targets != null)
                 {
-                    // maxTargets is assigned only after the sequence coroutine has been started.
-                    // Everything up to the first yield inside ExecuteInstructions runs during
+                    // maxTargets is assigned before the sequence coroutine is started, because
+                    // everything up to the first yield inside ExecuteInstructions runs during
                     // StartCoroutine itself.
-                    Machine.StartCoroutine(Machine.ExecuteInstructions(attackToDo, targets));
                     Machine.maxTargets = targets.Length;
+                    Machine.StartCoroutine(Machine.ExecuteInstructions(attackToDo, targets));
                 }
                 else
                 {
@@ -1338,7 +1338,7 @@ public class HRDBossBrain : HRDEntityBrain {
                 {
                     // ChangeState is called directly rather than RequestChangeState. nextattack is
                     // already at or below zero here, so the lock-out no longer applies either way.
-                    Machine.ChangeState(StateType.Idle);
+                    Machine.ChangeState(StateType.Navigate);
                 }
             }
         }

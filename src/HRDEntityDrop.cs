@@ -16,6 +16,7 @@ public class HRDEntityDrop : MonoBehaviour
         // Drops are rolled only on the server; clients remove the component here.
         if (Singleton<HRDNetManager>.Instance.NetType != HRDNetType.Server)
         {
+            dropped = true;
             Destroy(this);
         }
     }

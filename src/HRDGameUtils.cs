@@ -462,10 +462,9 @@ public class HRDGameUtils : SimpleSingleton<HRDGameUtils>
         Vector3 flatdir = new Vector3(
             direction.x, 0, direction.z).normalized;
         // The cone test works in the horizontal plane and uses each collider's transform position,
-        // not its surface. With direction along world forward, up = Vector3.up and spreadAngle 45,
-        // dotLimit is about 0.707, keeping colliders within 45° either side.
-        Vector3 cone45 = (Quaternion.AngleAxis(spreadAngle, up) * Vector3.forward);
-        float dotLimit = Vector3.Dot(flatdir, cone45.normalized);
+        // not its surface. With spreadAngle 45, dotLimit is about 0.707, keeping colliders within
+        // 45° either side of the aim, whichever way it points.
+        float dotLimit = Mathf.Cos(spreadAngle * Mathf.Deg2Rad);
 
         Vector3 flatcoldir = Vector3.zero;
         float currentdot = 0;

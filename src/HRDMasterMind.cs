@@ -19,7 +19,7 @@ public class HRDMasterMind : MonoBehaviour
 	    // component.
 	    if (Singleton<HRDNetManager>.Instance.NetType != HRDNetType.Server)
 	    {
-	        Destroy(this);
+	        DestroyImmediate(this);
 	        return;
 	    }
         Core.SubscribeEvent("AddToMasterMind", AddToMasterMind);

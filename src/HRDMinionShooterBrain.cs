@@ -95,14 +95,14 @@ public class HRDMinionShooterBrain : HRDEntityBrain
 	{
 		UpdateMachine ();
 		
-		// While alive, dropping to zero health triggers death. The Navigate branch only applies
-		// once Dead, where the target's death sends the minion back to navigation.
+		// While alive, dropping to zero health triggers death, and the target's death sends the
+		// minion back to navigation.
 		if (CurrentState != StateType.Dead) {
 			if (data.Health <= 0) {
 				RequestChangeState (StateType.Dead);
+			} else if (_targetBrain != null && !_targetBrain.IsAlive ()) {
+				RequestChangeState (StateType.Navigate);
 			}
-		} else if (_targetBrain != null && !_targetBrain.IsAlive ()) {
-			RequestChangeState (StateType.Navigate);
 		}
 	}
 

@@ -18,7 +18,7 @@ public class HRDMissileController : MonoBehaviour
 
     private float totalAccel = 1;
 
-    private const SyncContext Context = SyncContext.ClientSync | SyncContext.ServerSim;
+    private const SyncContext Context = SyncContext.ClientSim | SyncContext.ServerSim;
 
     private void Start()
     {

@@ -72,6 +72,7 @@ public class HRDNetLobby : iHRDNetServerBase
 
         //Stat logging
         logstatspath = Core.GetArgumentValue("-logstatspath", args);
+        Core.GeoServiceURL = Core.GetArgumentValue("-geoip", args);
         if (!string.IsNullOrEmpty(logstatspath))
         {
             if (!Directory.Exists(logstatspath))
@@ -250,6 +251,8 @@ public class HRDNetLobby : iHRDNetServerBase
                 {
                     _connectedPlayers[pr.Nickname] = netMsg.conn;
                     _playerStats[pr.Nickname] = pr;
+                    if (pr.Version != 328)
+                        response = LobbyResponse.CompatibleVersion;
                 }
                 else
                 {
@@ -259,7 +262,7 @@ public class HRDNetLobby : iHRDNetServerBase
                         response = LobbyResponse.InvalidLogin;
                 }
 
-                if(pr.Status == 1)
+                if(pr.Status == 2)
                 {
                     LobbyState state = new LobbyState();
                     state.Response = (byte)response;

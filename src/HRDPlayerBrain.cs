@@ -278,7 +278,7 @@ public class HRDPlayerBrain : HRDEntityBrain
 		{
 			Machine.data.Health = Machine.data.CurrentMaxHealth;
 			// Sends a zero countdown so respawn displays clear.
-			Core.BroadcastEvent ("OnRespawnCountDown", this, 0);
+			Core.BroadcastEvent ("OnRespawnCountDown", this, 0f);
 			Machine.data.ResetData ();
 			Machine.animCtrl.SetInteger ("state", 1);
 			Machine._hitCollider.enabled = true;

@@ -385,7 +385,7 @@ public class HRDPlayerController : MonoBehaviour, IInteractableUser {
         else if (_previousState == StateType.Dead)
         {
             respawning = false;
-            Core.BroadcastEvent("OnRespawnCountDown", this, 0);
+            Core.BroadcastEvent("OnRespawnCountDown", this, 0f);
         }
 
         _previousState = state;

@@ -13,6 +13,7 @@ public class HRDSelfRepair : MonoBehaviour {
 	public Image ReviveBar;
 
 	private bool reviving;
+	private float repairFraction;
 
 	void Start ()
 	{
@@ -62,9 +63,10 @@ public class HRDSelfRepair : MonoBehaviour {
 			{
 				if (ObjectHealth.Health != ObjectHealth.CurrentMaxHealth)
 				{
-					float health = ObjectHealth.Health;
+					float health = ObjectHealth.Health + repairFraction;
 					health += (int) this.RateOfRepair * Time.deltaTime;
 					ObjectHealth.Health = (short) health;
+					repairFraction = health - (short) health;
 				}
 			}
 		}

@@ -214,7 +214,7 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
                         }
 
                     }
-                    gunLine.SetPosition(1, gunmuzzle + aiming * AttackRange);
+                    gunLine.SetPosition(1, gunmuzzle + aiming * range);
 
                 }
 

@@ -51,11 +51,18 @@ public class HRDUIManagers : SimpleSingleton<HRDUIManagers> {
 
 		GameObject gc = Instantiate(CanvasPrefab);
 		SceneCanvas = gc.GetComponent<Canvas>();
+		Core.SubscribeEvent("OnDialogClose", OnDialogClose);
 	}
 
 	void OnDestroy()
 	{
+		Core.UnsubscribeEvent("OnDialogClose", OnDialogClose);
 		UninitSingleton();
+	}
+
+	void OnDialogClose(object sender, params object[] args)
+	{
+		Close(((Component)sender).gameObject);
 	}
 
 	// Use this for initialization

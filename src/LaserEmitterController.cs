@@ -72,6 +72,7 @@ public class LaserEmitterController : MonoBehaviour
     // Prepares the attack warning reticle for a sweep attack.
     public void PrepareForSweepAttack(float radius, SpinDirection direction)
     {
+        laserRadius = radius;
         ShowSweepAttackWarning(direction);
     }
 
@@ -150,7 +151,7 @@ public class LaserEmitterController : MonoBehaviour
         }
         else
         {
-            laserLine.SetPosition(1, Vector3.forward * laserLength);
+            laserLine.SetPosition(1, transform.position + transform.forward * laserLength);
             circle.startLifetime = laserLength / 5f;
         }
     }
@@ -205,7 +206,7 @@ public class LaserEmitterController : MonoBehaviour
                             Damage = damageToPlayerPerHit,
                             DamageContext = (int)DamageType.OneTimeDealtByNPC
                         };
-                        data.Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim);
+                        data.Context = (byte)(SyncContext.ClientSim | SyncContext.ServerSim);
                         Singleton<HRDNetManager>.Instance.SendCompactMessage(data);
                     }
                 }

@@ -13,7 +13,7 @@ public class MissileReticleController : MonoBehaviour
     public short damageToPlayerPerHit;
     public GameObject missilePrefab;
     private LayerMask mask;
-    private const SyncContext Context = SyncContext.ClientSync | SyncContext.ServerSim;
+    private const SyncContext Context = SyncContext.ClientSim | SyncContext.ServerSim;
 
 
     public ParticleSystem warningReticle;

@@ -29,6 +29,12 @@ public class RotatorAction : IAction {
 		}
 	}
 
+	public override bool IsInstant {
+		get {
+			return false;
+		}
+	}
+
 	public override int Repeatition {
 		get {
 			// With speed 0.1 this gives 100 ticks at 0.01 s intervals, about one second of

@@ -49,12 +49,19 @@ public static class World
         }
     }
 
+    /// <summary>A port free now, below 32768 (the system's own picks start there on Linux, so try at random below).</summary>
     public static int FreePort()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port < 32768 ? port : FreePort();
+        while (true)
+        {
+            int port = Random.Next(10000, 32768);
+            var l = new TcpListener(IPAddress.Any, port);
+            try { l.Start(); }
+            catch (SocketException) { continue; }
+            l.Stop();
+            return port;
+        }
     }
+
+    static readonly System.Random Random = new System.Random();
 }

@@ -81,10 +81,12 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) { return false; }
         public static bool GetButtonDown(string buttonName) { return false; }
         public static bool GetButtonUp(string buttonName) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        /// <summary>The keys pressed this frame: a caller adds a key, steps a frame, and removes it.</summary>
+        public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+        public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButton(int button) { return false; }
-        internal static void Reset() { axes.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
+        internal static void Reset() { axes.Clear(); keysDown.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
     }
 
     public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271 }
