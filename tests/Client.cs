@@ -119,10 +119,13 @@ public class Client
 
         var pr = lobby.Registers[0];
         Assert.Equal(("Bishop", true, false, (short)328), (pr.Nickname, pr.NewLogin, pr.RejoinMatch, pr.Version));
+
+        Click(login, "Credits");
+        Assert.NotNull(Find<PLCredit>());
     }
 
     [Fact]
-    public void J24_SavedMatchEnablesRejoinAndReturnLogsInWithRejoin()
+    public void SavedMatchEnablesRejoinAndReturnLogsInWithRejoin()
     {
         var match = Guid.NewGuid();
         var lobby = Start(new HRDGameSettings { Nickname = "Rook", LastMatchID = match });
@@ -137,7 +140,7 @@ public class Client
     }
 
     [Fact]
-    public void J24_EachRefusalShowsItsTextForThreeSeconds()
+    public void EachLoginRefusalShowsItsTextForThreeSeconds()
     {
         var lobby = Start(new HRDGameSettings());
         var refusals = new Dictionary<LobbyResponse, string>
@@ -174,7 +177,7 @@ public class Client
     }
 
     [Fact]
-    public void J02_CompatibleVersionWarnsFirstThenAcceptsTheNextLogin()
+    public void CompatibleVersionWarnsFirstThenAcceptsTheNextLogin()
     {
         var lobby = Start(new HRDGameSettings());
         lobby.Answer = LobbyResponse.CompatibleVersion;
@@ -226,7 +229,7 @@ public class Client
     }
 
     [Fact]
-    public void J25_CountdownTextRunsWhileTheLobbyCountsDown()
+    public void WarRoomCountdownRunsWhileTheLobbyCountsDown()
     {
         var lobby = Start(new HRDGameSettings());
         LogIn("Rook");
