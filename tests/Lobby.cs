@@ -97,6 +97,23 @@ public class Lobby : IDisposable
     }
 
     [Fact]
+    public void J03_PlayerChoicesComeBackToEveryClient()
+    {
+        int port = StartLobby();
+        var ann = new LobbyPeer(port);
+        var bob = new LobbyPeer(port);
+        ann.Login("Ann");
+        bob.Login("Bob");
+        World.StepUntil(() => ann.States.Count == 1 && bob.States.Count == 1);
+
+        ann.Client.Send(PlayerRegister.Flag, new PlayerRegister { Nickname = "Ann", Status = (byte)HRDGameStatus.Standby, WeaponType = (byte)HRDWeaponType.SniperRifle, ColorID = (byte)HRDColorID.Blue });
+        Func<LobbyPeer, bool> seesAnnsChoice = p => p.Rows.TryGetValue("Ann", out var row) && row.WeaponType == (byte)HRDWeaponType.SniperRifle;
+        World.StepUntil(() => seesAnnsChoice(ann) && seesAnnsChoice(bob));
+        Assert.Equal(((byte)HRDColorID.Blue, (byte)HRDGameStatus.Standby), (bob.Rows["Ann"].ColorID, bob.Rows["Ann"].Status));
+        Assert.True(bob.Rows.ContainsKey("Bob"));
+    }
+
+    [Fact]
     public void J04_MatchStartsWhenAPlayerIsReady()
     {
         int port = StartLobby();
@@ -183,11 +200,13 @@ class LobbyPeer
     public readonly List<LobbyResponse> States = new List<LobbyResponse>();
     public readonly List<StartGameData> Starts = new List<StartGameData>();
     public readonly List<string> Events = new List<string>();
+    public readonly Dictionary<string, PlayerRegister> Rows = new Dictionary<string, PlayerRegister>();
 
     public LobbyPeer(int port)
     {
         Client.RegisterHandler(LobbyState.Flag, m => States.Add((LobbyResponse)m.ReadMessage<LobbyState>().Response));
         Client.RegisterHandler(StartGameData.Flag, m => Starts.Add(m.ReadMessage<StartGameData>()));
+        Client.RegisterHandler(BucketSync.Flag, m => { foreach (var r in m.ReadMessage<BucketSync>().Messages.OfType<PlayerRegister>()) Rows[r.Nickname] = r; });
         Client.RegisterHandler(EventBroadcastData.Flag, m => { var e = m.ReadMessage<EventBroadcastData>(); Events.Add(e.EventName + ":" + e.Arguments); });
         Client.Connect("127.0.0.1", port);
         World.StepUntil(() => Client.isConnected);
