@@ -17,7 +17,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash { get; internal set; }
-        public bool IsName(string name) { return Animator.StringToHash(name) == fullPathHash; }
     }
 
     public class Animator : Behaviour
@@ -40,12 +39,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { values[name] = value; }
         public void SetInteger(string name, int value) { values[name] = value; }
-        public void SetBool(string name, bool value) { values[name] = value; }
-        public void SetTrigger(string name) { values[name] = true; }
-        public void ResetTrigger(string name) { values[name] = false; }
-        public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) && v is float f ? f : 0f; }
         public int GetInteger(string name) { object v; return values.TryGetValue(name, out v) && v is int i ? i : 0; }
-        public bool GetBool(string name) { object v; return values.TryGetValue(name, out v) && v is bool b && b; }
 
         /// <summary>Enters a state: its behaviours get OnStateEnter.</summary>
         public void Play(string stateName)
@@ -63,7 +57,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
 
         public static Camera main
         {
@@ -103,8 +96,6 @@ namespace UnityEngine.AI
         public Vector3 velocity { get; set; }
         bool hasDestination;
 
-        public bool hasPath { get { return hasDestination; } }
-        public float remainingDistance { get { return hasDestination ? Vector3.Distance(transform.position, destination) : 0f; } }
 
         public bool SetDestination(Vector3 target)
         {
@@ -113,9 +104,7 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public bool Warp(Vector3 position) { transform.position = position; nextPosition = position; return true; }
 
-        public void ResetPath() { hasDestination = false; }
 
         void IEngineTick.EngineTick(float deltaTime)
         {

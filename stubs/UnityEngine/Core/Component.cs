@@ -55,33 +55,19 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, routine); }
-        public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, null); }
 
         public void Invoke(string methodName, float time)
         {
-            StartCoroutine(InvokeLater(methodName, time, -1f)).isInvoke = true;
+            StartCoroutine(InvokeLater(methodName, time));
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            StartCoroutine(InvokeLater(methodName, time, repeatRate)).isInvoke = true;
-        }
-
-        public void CancelInvoke() { EngineLoop.StopCoroutines(this, null, true); }
-
-        IEnumerator InvokeLater(string methodName, float time, float repeatRate)
+        IEnumerator InvokeLater(string methodName, float time)
         {
             if (time > 0f) yield return new WaitForSeconds(time);
             else yield return null;
-            do
-            {
-                EngineLoop.CallMessage(this, methodName);
-                if (repeatRate < 0f) yield break;
-                yield return new WaitForSeconds(repeatRate);
-            } while (true);
+            EngineLoop.CallMessage(this, methodName);
         }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -91,7 +77,7 @@ namespace UnityEngine
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal readonly IEnumerator routine;
-        internal bool stopped, finished, isInvoke;
+        internal bool stopped, finished;
         internal object waitingOn;
         internal int yieldedFrame;
 

@@ -194,10 +194,10 @@ namespace UnityEngine
             Advance(co);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, bool invokesOnly = false)
+        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (var co in coroutines)
-                if (co.owner == owner && (routine == null || co.routine == routine) && (!invokesOnly || co.isInvoke)) co.stopped = true;
+                if (co.owner == owner && (routine == null || co.routine == routine)) co.stopped = true;
         }
 
         static void Advance(Coroutine co)

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get; set; } = "";
 
-        public int GetInstanceID() { return instanceId; }
 
         public override string ToString() { return name; }
 

@@ -25,12 +25,6 @@ namespace UnityEngine
 
         internal float MaxScale { get { var s = transform.lossyScale; return Mathf.Max(Mathf.Max(Math.Abs(s.x), Math.Abs(s.y)), Math.Abs(s.z)); } }
 
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            float d = Distance(p);
-            if (d <= 0f) return p;
-            return p - PhysicsWorld.Normal(this, p) * d;
-        }
     }
 
     public class SphereCollider : Collider
@@ -96,7 +90,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
         public Vector3 velocity;
     }
 
@@ -119,7 +112,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = ~0;
         public static bool queriesHitTriggers = true;
 
         static bool Accept(Collider c, int layerMask, QueryTriggerInteraction q)

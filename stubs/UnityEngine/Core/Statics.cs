@@ -64,11 +64,9 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(message, LogType.Log); }
-        public static void LogWarning(object message) { Write(message, LogType.Warning); }
         public static void LogError(object message) { Write(message, LogType.Error); }
         public static void LogException(Exception e) { Write(e, LogType.Exception); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     /// <summary>Headless input: no mouse and no keys unless a test sets them.</summary>
@@ -85,7 +83,6 @@ namespace UnityEngine
         public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
         internal static void Reset() { axes.Clear(); keysDown.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
     }
 
@@ -121,14 +118,6 @@ namespace UnityEngine
         public int value;
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
-
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
     }
@@ -144,7 +133,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
@@ -172,8 +160,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
     }
-
-    public enum LoadSceneMode { Single, Additive }
 
     public static class SceneManager
     {

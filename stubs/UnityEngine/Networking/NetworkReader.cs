@@ -31,16 +31,11 @@ namespace UnityEngine.Networking
         }
 
         public byte ReadByte() { return Take(1)[0]; }
-        public sbyte ReadSByte() { return (sbyte)Take(1)[0]; }
         public bool ReadBoolean() { return Take(1)[0] != 0; }
         public short ReadInt16() { return BinaryPrimitives.ReadInt16LittleEndian(Take(2)); }
         public ushort ReadUInt16() { return BinaryPrimitives.ReadUInt16LittleEndian(Take(2)); }
         public int ReadInt32() { return BinaryPrimitives.ReadInt32LittleEndian(Take(4)); }
-        public uint ReadUInt32() { return BinaryPrimitives.ReadUInt32LittleEndian(Take(4)); }
-        public long ReadInt64() { return BinaryPrimitives.ReadInt64LittleEndian(Take(8)); }
-        public ulong ReadUInt64() { return BinaryPrimitives.ReadUInt64LittleEndian(Take(8)); }
         public float ReadSingle() { return BinaryPrimitives.ReadSingleLittleEndian(Take(4)); }
-        public double ReadDouble() { return BinaryPrimitives.ReadDoubleLittleEndian(Take(8)); }
 
         public string ReadString()
         {
