@@ -37,6 +37,9 @@ public static partial class HostScenes
         items.Add(NpcItem(HRDSpawnID.WallFriendly, wall, wall));
         var pickup = WeaponPickupPrefab();
         items.Add(NpcItem(HRDSpawnID.WeaponLevelUp, pickup, pickup));
+        var parts = TurretPartPrefab();
+        items.Add(NpcItem(HRDSpawnID.TurretPart, parts, parts));
+        items.Add(NpcItem(HRDSpawnID.Turret, TurretPrefab(true), TurretPrefab(false)));
         items.AddRange(EnemySpawnItems());
         return items.ToArray();
     }
@@ -107,6 +110,8 @@ public static partial class HostScenes
         Spawner(level, "ChargePortSpawner", HRDSpawnID.Charge_Port, new Vector3(15f, 0f, 10f), 0);
         Spawner(level, "ChargeDroneSpawner", HRDSpawnID.ChargeDrone, new Vector3(3f, 0f, 0f), 0);
         Spawner(level, "WallSpawner", HRDSpawnID.WallFriendly, new Vector3(-6f, 0f, 12f), 0);
+        Spawner(level, "TurretPartSpawner", HRDSpawnID.TurretPart, new Vector3(-5f, 0f, 3f), 0);
+        Spawner(level, "TurretSpawner", HRDSpawnID.Turret, new Vector3(6f, 0f, 12f), 0);
 
         BuildWaves(level);
         BuildHud();
@@ -298,6 +303,13 @@ public static partial class HostScenes
         var body = go.AddComponent<BoxCollider>();
         body.center = new Vector3(0f, 1f, 0f);
         body.size = new Vector3(2f, 2f, 2f);
+        Interactable(go, type, requirement);
+        return go;
+    }
+
+    /// <summary>An interactable of 2 s, its reach and its progress bar.</summary>
+    static void Interactable(GameObject go, InteractType type, InteractableRequrement requirement)
+    {
         var reach = go.AddComponent<SphereCollider>();
         reach.isTrigger = true;
         reach.radius = 3f;
@@ -312,7 +324,6 @@ public static partial class HostScenes
         progress.Interactable = interactable;
         progress.icon = UI("Icon", bar).AddComponent<Image>();
         progress.bar = UI("Bar", UI("Frame", bar)).AddComponent<Image>();
-        return go;
     }
 
     /// <summary>The team's generator (tag AlphaBase): enemies go for it, the drone charges it.</summary>
@@ -351,6 +362,48 @@ public static partial class HostScenes
             var bar = UI("ReviveBar", go);
             bar.transform.localPosition = new Vector3(0f, 3.5f, 0f);
             repair.ReviveBar = bar.AddComponent<Image>();
+        });
+    }
+
+    /// <summary>Turret parts: a player picks them up to build the turret or mend the wall.</summary>
+    public static GameObject TurretPartPrefab()
+    {
+        return EngineLoop.Prefab("TurretPart", go =>
+            Structure(go, "Untagged", "Interactable", InteractType.TurretPart, InteractableRequrement.None));
+    }
+
+    /// <summary>The team's turret: it stands dead until a player builds it with parts, then turns
+    /// to the enemies it senses; its ghost fires at them and hides the head while dead.</summary>
+    public static GameObject TurretPrefab(bool server)
+    {
+        return EngineLoop.Prefab(server ? "Turret" : "TurretGhost", go =>
+        {
+            go.layer = LayerMask.NameToLayer("GoodNPC");
+            go.AddComponent<HRDNetMinion>()._currentHealth = 0;
+            var body = go.AddComponent<CapsuleCollider>();
+            body.center = new Vector3(0f, 1f, 0f);
+            Interactable(go, InteractType.Turret, InteractableRequrement.Parts);
+            var head = Child(go, "Head", new Vector3(0f, 1.5f, 0f));
+            if (server)
+            {
+                var brain = go.AddComponent<HRDTurretBrain>();
+                brain.SenseRadius = 10f;
+                brain.SenseLayers = HRDGameLayer.EnemyNPC;
+                brain.RotationSpeed = 90f;
+                go.AddComponent<HRDVolitionController>().Objectives = new[]
+                {
+                    Objective<HRDObjectiveAttackOnSightPriority>(ObjectiveTag.InProximity, ObjectiveLevel.Dormant, ObjectiveLevel.Strong, true),
+                };
+            }
+            else
+            {
+                var animator = head.AddComponent<Animator>();
+                animator.AddParameter("state", AnimatorControllerParameterType.Int);
+                var ghost = go.AddComponent<HRDGhostTurretBrain>();
+                ghost.animCtrl = animator;
+                ghost.turretHead = head;
+                EnemyRifle(go, 4f).TargetLayers = HRDGameLayer.EnemyNPC;
+            }
         });
     }
 

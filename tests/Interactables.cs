@@ -134,26 +134,29 @@ public class Interactables
         World.StepUntil(() => { server.Update(); return sent.OfType<EntityRevive>().Any(r => r.ID == Other && r.OwnerID == Me); });
         Assert.Equal((byte)InteractState.Used, sent.OfType<InteractableData>().Last(d => d.ID == Other).State);
 
-        // Parts are picked up, then a dead turret is built with them.
-        var player = Controller.Player.transform.position;
-        var parts = Structure(InteractType.TurretPart, InteractableRequrement.None, player + new Vector3(3f, 0f, 0f));
+        // The server announces the level's parts and its dead turret further along; the parts are
+        // picked up, then the turret is built with them.
+        const ulong Parts = 7, Turret = 8;
+        var level = new BucketSync { ForceUpdate = true };
+        level.Messages.Add(new EntitySyncData { ID = Parts, SpawnID = (byte)HRDSpawnID.TurretPart, Context = 14, PositionAndRotation = new Vector3(11f, 4f, 0f), Health = 100 });
+        level.Messages.Add(new EntitySyncData { ID = Turret, SpawnID = (byte)HRDSpawnID.Turret, Context = 14, PositionAndRotation = new Vector3(19f, 4f, 0f), State = (byte)StateType.Dead });
+        server.connections.First(c => c != null).Send(BucketSync.Flag, level);
+        World.StepUntil(() => { server.Update(); return Singleton<HRDNetManager>.Instance.GetSyncObject(Turret) != null; });
+        var parts = Singleton<HRDNetManager>.Instance.GetSyncObject(Parts).GetComponent<HRDInteractable>();
+        var turret = Singleton<HRDNetManager>.Instance.GetSyncObject(Turret).GetComponent<HRDInteractable>();
         WalkToEngage();
+        Assert.Same(parts, Controller.EngagedInteractable);
         PressAction();
         World.Step(61);
         Assert.Equal(InteractState.Used, parts.ItemState);
         Assert.Equal(InteractableRequrement.Parts, Controller.Player.GetEntityData().InventoryContent);
 
-        var turret = Structure(InteractType.Turret, InteractableRequrement.Parts, Controller.Player.transform.position + new Vector3(4f, 0f, 0f));
-        var turretData = turret.gameObject.AddComponent<HRDNetMinion>();
-        turret.gameObject.AddComponent<HRDSimpleBrain>();
-        turretData.Health = 0;
-        turretData.TargetPosition = turret.transform.position;
         WalkToEngage();
         PressAction();
         World.Step(61);
         Assert.Equal(InteractState.Used, turret.ItemState);
-        Assert.Equal(100, turretData.Health);
         Assert.Equal(InteractableRequrement.None, Controller.Player.GetEntityData().InventoryContent);
+        World.StepUntil(() => { server.Update(); return sent.OfType<EntityRevive>().Any(r => r.ID == Turret); });
         Assert.Empty(EngineLoop.Exceptions);
     }
 
@@ -265,21 +268,5 @@ public class Interactables
         Assert.Equal(InteractState.Enabled, port.ItemState);
         Assert.Equal(InteractableRequrement.None, user.Items);
         Assert.Empty(EngineLoop.Exceptions);
-    }
-
-    /// <summary>An interactable of 2 s with a trigger of radius 1 at a point.</summary>
-    static HRDInteractable Structure(InteractType type, InteractableRequrement requirement, Vector3 position)
-    {
-        var go = new GameObject(type.ToString());
-        go.transform.position = position;
-        var reach = go.AddComponent<SphereCollider>();
-        reach.isTrigger = true;
-        reach.radius = 1f;
-        var interactable = go.AddComponent<HRDInteractable>();
-        interactable.ItemType = type;
-        interactable.Requirement = requirement;
-        interactable.Duration = 2f;
-        interactable.ItemState = InteractState.Enabled;
-        return interactable;
     }
 }
