@@ -1,11 +1,16 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class Settings
 {
-    string Path { get { return Application.persistentDataPath + "/projecthorde.config"; } }
+    /// <summary>The settings file under persistentDataPath, as HRDGameUtils names it.</summary>
+    string Path
+    {
+        get { return Application.persistentDataPath + "/" + typeof(HRDGameUtils).GetField("_SettingsPath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+    }
 
     [Fact]
     public void J27_SettingsSurviveSaveAndLoad()

@@ -1,4 +1,4 @@
-// Stand-in for a public geo-IP lookup web service (e.g. freegeoip-style "GET /<ip>" answering JSON).
+// Stand-in for a public geo-IP lookup web service: GET /<ip> answers JSON.
 // Serves http://127.0.0.1:PORT/<ip> from the small made-up range table ranges.csv shipped beside it.
 // An IP not in the table (or not IPv4) answers 200 with empty country/region/time zone.
 using System;
