@@ -15,23 +15,26 @@ public static partial class HostScenes
     const string ColorScreen = "UI/ColorSelection";
     const string LoadingScreen = "UI/LevelLoading";
     const string CreditsScreen = "UI/Credits";
+    const string SplashScreen = "UI/Splash";
 
     static string RegisterClient()
     {
-        EngineLoop.RegisterScene(ClientScene, BuildFrontEnd);
-        EngineLoop.RegisterScene(ReturnWarRoom, BuildFrontEnd);
+        EngineLoop.RegisterScene(ClientScene, () => BuildFrontEnd(HRDGameUI.LogoIntro));
+        EngineLoop.RegisterScene(ReturnWarRoom, () => BuildFrontEnd(HRDGameUI.StartMenu));
         EngineLoop.RegisterResource(LoginScreen, LoginPrefab());
         EngineLoop.RegisterResource(WarRoomScreen, WarRoomPrefab());
         EngineLoop.RegisterResource(WeaponScreen, WeaponPickerPrefab());
         EngineLoop.RegisterResource(ColorScreen, ColorPickerPrefab());
         EngineLoop.RegisterResource(LoadingScreen, LoadingPrefab());
         EngineLoop.RegisterResource(CreditsScreen, CreditsPrefab());
+        EngineLoop.RegisterResource(SplashScreen, SplashPrefab());
         RegisterLevel01();
         return ClientScene;
     }
 
-    /// <summary>The front end and the war room scene: the lobby connection, the helpers and the screen manager, which opens the login screen.</summary>
-    static void BuildFrontEnd()
+    /// <summary>The front end and the war room scene: the lobby connection, the helpers and the screen manager, which opens the
+    /// start screen (the splash, which leads to the login screen, or the login screen itself).</summary>
+    static void BuildFrontEnd(HRDGameUI start)
     {
         var net = new GameObject("NetManager");
         var manager = net.AddComponent<HRDNetManager>();
@@ -47,7 +50,7 @@ public static partial class HostScenes
 
         var ui = new GameObject("UIManagers").AddComponent<HRDUIManagers>();
         ui.CanvasPrefab = EngineLoop.Prefab("Canvas", go => { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); });
-        ui.StartUI = HRDGameUI.StartMenu;
+        ui.StartUI = start;
         ui.BackToMenuUI = HRDGameUI.StartMenu;
         ui.uISources = new List<HRDUIManagers.UISource>
         {
@@ -57,6 +60,7 @@ public static partial class HostScenes
             new HRDUIManagers.UISource { UI = HRDGameUI.ColorSelection, Source = ColorScreen },
             new HRDUIManagers.UISource { UI = HRDGameUI.LoadScreen, Source = LoadingScreen },
             new HRDUIManagers.UISource { UI = HRDGameUI.Credits, Source = CreditsScreen },
+            new HRDUIManagers.UISource { UI = HRDGameUI.LogoIntro, Source = SplashScreen },
         };
     }
 
@@ -71,6 +75,7 @@ public static partial class HostScenes
             FrontEndUi.Click("Login", go, panel.LoginPressed);
             panel.Rejoin = FrontEndUi.Click("Rejoin", go, panel.RejoinPressed);
             FrontEndUi.Click("Credits", go, panel.ShowCredits);
+            FrontEndUi.Label("Version", go, "").gameObject.AddComponent<HRDVersionDisplay>();
         });
     }
 
@@ -155,6 +160,23 @@ public static partial class HostScenes
             loading.Title = FrontEndUi.Label("Title", go, "Loading");
             loading.Percent = FrontEndUi.Label("Percent", go, "0%");
             loading.ProgressBar = FrontEndUi.Node("ProgressBar", go).AddComponent<Image>();
+            FrontEndUi.Label("Hint", go, "").gameObject.AddComponent<HRDHintRandomizer>().Hints = new[]
+            {
+                "Keep the generator alive: if it falls, the game is over.",
+                "Carry turret parts to the turret to build it, or to the wall to mend it.",
+                "Hold the action button by a fallen team-mate to revive them.",
+            };
+        });
+    }
+
+    /// <summary>The splash: it opens the login screen after its delay or on a tap.</summary>
+    static GameObject SplashPrefab()
+    {
+        return EngineLoop.Prefab("Splash", go =>
+        {
+            var page = FrontEndUi.Screen<PLTransitionPage>(go);
+            page.GameUI = HRDGameUI.StartMenu;
+            page.ShowCursor = true;
         });
     }
 

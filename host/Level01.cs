@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 
 public static partial class HostScenes
@@ -90,6 +91,9 @@ public static partial class HostScenes
         camera.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
         camera.AddComponent<Camera>();
         camera.AddComponent<CameraPan>();
+        camera.AddComponent<PostProcessingBehaviour>();
+        var post = camera.AddComponent<PostProcessLoader>();
+        post.Desktop = post.Android = post.IOS = ScriptableObject.CreateInstance<PostProcessingProfile>();
 
         new GameObject("PlayerController").AddComponent<HRDPlayerController>();
 
@@ -159,6 +163,12 @@ public static partial class HostScenes
         action.AddComponent<VirtualButton>().ButtonName = "action";
         action.AddComponent<HRDActionButton>();
 
+        // The touch sticks that move and aim the player (the axes HRDPlayerController reads), hidden with a mouse.
+        var touch = UI("TouchControls", hud);
+        touch.AddComponent<HRDUIToggleControl>();
+        Stick(touch, "LeftStick", "left_axis_", new Vector3(150f, 150f, 0f));
+        Stick(touch, "RightStick", "right_axis_", new Vector3(1770f, 150f, 0f));
+
         var wave = UI("WaveCountDown", hud);
         wave.AddComponent<Text>();
         wave.AddComponent<HRDWaveCountDown>();
@@ -210,6 +220,14 @@ public static partial class HostScenes
         itemIndicator.partindicator = UI("Parts", items).AddComponent<Image>();
         itemIndicator.HealthLevels = new[] { UI("Health1", items).AddComponent<Image>(), UI("Health2", items).AddComponent<Image>(), UI("Health3", items).AddComponent<Image>() };
         itemIndicator.WeaponLevels = new[] { UI("Weapon1", items).AddComponent<Image>(), UI("Weapon2", items).AddComponent<Image>(), UI("Weapon3", items).AddComponent<Image>() };
+    }
+
+    static void Stick(GameObject parent, string name, string axis, Vector3 position)
+    {
+        var stick = UI(name, parent).AddComponent<Joystick>();
+        stick.transform.position = position;
+        stick.axisName = axis;
+        stick.JoystickKnub = (RectTransform)UI("Knub", stick.gameObject).transform;
     }
 
     static GameObject UI(string name, GameObject parent)
@@ -402,6 +420,7 @@ public static partial class HostScenes
                 var ghost = go.AddComponent<HRDGhostTurretBrain>();
                 ghost.animCtrl = animator;
                 ghost.turretHead = head;
+                ghost.Explosions = ExplosionPrefab();
                 EnemyRifle(go, 4f).TargetLayers = HRDGameLayer.EnemyNPC;
             }
         });
@@ -459,6 +478,7 @@ public static partial class HostScenes
         {
             go.layer = LayerMask.NameToLayer("Item");
             go.AddComponent<HRDWeaponUpgradePickup>();
+            go.AddComponent<Rotator>().SpeedRotation = 90f;
             var trigger = go.AddComponent<SphereCollider>();
             trigger.isTrigger = true;
             trigger.radius = 0.75f;

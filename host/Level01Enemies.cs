@@ -133,6 +133,17 @@ public static partial class HostScenes
         return rifle;
     }
 
+    /// <summary>The blast a ghost leaves where it dies; it goes once its particles have played.</summary>
+    static GameObject ExplosionPrefab()
+    {
+        return EngineLoop.Prefab("DeathExplosion", go =>
+        {
+            var particles = go.AddComponent<ParticleSystem>();
+            particles.duration = 1f;
+            go.AddComponent<HRDParticleSelfDestruct>().Particles = particles;
+        });
+    }
+
     /// <summary>The minion shooter: chases and shoots; its ghost fires the rifle.</summary>
     public static GameObject MinionPrefab(bool server)
     {
@@ -151,7 +162,9 @@ public static partial class HostScenes
             }
             else
             {
-                go.AddComponent<HRDGhostMinionBrain>().animCtrl = animator;
+                var ghost = go.AddComponent<HRDGhostMinionBrain>();
+                ghost.animCtrl = animator;
+                ghost.Explosions = ExplosionPrefab();
                 EnemyRifle(go, 5f);
             }
         });
@@ -181,6 +194,7 @@ public static partial class HostScenes
                 var ghost = go.AddComponent<HRDGhostMinionBrain>();
                 ghost.animCtrl = animator;
                 ghost.DelayDestroy = 0.5f;
+                ghost.Explosions = ExplosionPrefab();
                 var blast = go.AddComponent<HRDAreaDamage>();
                 blast.Radius = 3f;
                 blast.MaximumDamage = 30;
@@ -213,7 +227,9 @@ public static partial class HostScenes
             }
             else
             {
-                go.AddComponent<HRDGhostMinionBrain>().animCtrl = animator;
+                var ghost = go.AddComponent<HRDGhostMinionBrain>();
+                ghost.animCtrl = animator;
+                ghost.Explosions = ExplosionPrefab();
                 EnemyRifle(go, 5f);
                 EnemyRifle(go, 10f);
             }
@@ -251,6 +267,7 @@ public static partial class HostScenes
                 var ghost = go.AddComponent<HRDGhostTurretBrain>();
                 ghost.animCtrl = animator;
                 ghost.turretHead = head;
+                ghost.Explosions = ExplosionPrefab();
                 EnemyRifle(go, 4f);
             }
         });

@@ -87,9 +87,9 @@ public class Interactables
     /// <summary>Walks the player along +x until it engages something.</summary>
     static void WalkToEngage()
     {
-        Core.SetAxis("left_axis_x", 1f);
+        World.Stick("LeftStick", new Vector2(1f, 0f));
         World.StepUntil(() => Controller.EngagedInteractable != null);
-        Core.SetAxis("left_axis_x", 0f);
+        World.Stick("LeftStick", Vector2.zero);
     }
 
     static void PressAction()

@@ -266,9 +266,9 @@ public class Match
         server.Until(() => Vector3.Distance(Sync(Other).position, new Vector3(8f, 0f, 4f)) < 0.05f);
 
         // The left axis moves this player, whose state goes to the server; nobody else's does.
-        Core.SetAxis("left_axis_x", 1f);
+        World.Stick("LeftStick", new Vector2(1f, 0f));
         server.Until(() => server.Received.Any(m => m.GetID() == Me && ((EntitySyncData)m).PositionAndRotation.x > 4f));
-        Core.SetAxis("left_axis_x", 0f);
+        World.Stick("LeftStick", Vector2.zero);
         Assert.All(server.Received.Where(m => m is EntitySyncData), m => Assert.Equal(Me, m.GetID()));
         Assert.Empty(EngineLoop.Exceptions);
     }
@@ -318,9 +318,9 @@ public class Match
 
         chat.ChatBar.isFocused = true;
         World.Step();
-        Core.SetAxis("left_axis_x", 1f);
+        World.Stick("LeftStick", new Vector2(1f, 0f));
         World.Step(10);
-        Core.SetAxis("left_axis_x", 0f);
+        World.Stick("LeftStick", Vector2.zero);
         Assert.Equal(3f, player.position.x);
 
         chat.ChatBar.text = "hi;there";

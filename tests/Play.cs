@@ -132,16 +132,16 @@ public class Play
         var peer = MatchPeer.Level01(HRDSpawnID.Player_Rifle);
         var data = Player.GetEntityData();
 
-        Core.SetAxis("left_axis_x", 1f);
+        World.Stick("LeftStick", new Vector2(1f, 0f));
         World.Step(10);
-        Core.SetAxis("left_axis_x", 0f);
+        World.Stick("LeftStick", Vector2.zero);
         Assert.True(Player.transform.position.x > 3.5f);
 
-        Core.SetAxis("right_axis_y", 1f);
+        World.Stick("RightStick", new Vector2(0f, 1f));
         World.Step(2);
         Assert.Equal(StateType.AttackPrimary, Player.CurrentState);
         Assert.True(Vector3.Dot(Vector3.forward, Player.Heading.normalized) > 0.999f);
-        Core.SetAxis("right_axis_y", 0f);
+        World.Stick("RightStick", Vector2.zero);
         World.Step();
         Assert.Equal(StateType.Navigate, Player.CurrentState);
 
@@ -200,9 +200,9 @@ public class Play
         var peer = MatchPeer.Level01(HRDSpawnID.Player_Rifle, minion);
         minion.State = (byte)StateType.AttackPrimary;
         peer.Send(minion);
-        Core.SetAxis("right_axis_y", 1f);
+        World.Stick("RightStick", new Vector2(0f, 1f));
         peer.StepUntil(() => peer.Damage().ContainsKey(20));
-        Core.SetAxis("right_axis_y", 0f);
+        World.Stick("RightStick", Vector2.zero);
 
         var hit = peer.Received.OfType<DamageSyncData>().First();
         Assert.Equal((MatchPeer.Me, (byte)DamageType.AssaultRifle), (hit.Attacker, hit.DamageContext));
@@ -218,9 +218,9 @@ public class Play
         var peer = MatchPeer.Level01(HRDSpawnID.Player_Rifle, pickup);
         var weapon = (HRDAssaultRifle)Player.Weapon;
 
-        Core.SetAxis("left_axis_y", 1f);
+        World.Stick("LeftStick", new Vector2(0f, 1f));
         peer.StepUntil(() => peer.Received.Any(m => m is KillSyncData && m.GetID() == 30));
-        Core.SetAxis("left_axis_y", 0f);
+        World.Stick("LeftStick", Vector2.zero);
         World.Step();
         Assert.Equal(Level.One, weapon.CurrentLevel);
         Assert.Equal(InteractableRequrement.WeaponOne, Player.GetEntityData().InventoryContent);

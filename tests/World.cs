@@ -49,6 +49,16 @@ public static class World
         }
     }
 
+    /// <summary>Pushes level01's touch stick (LeftStick moves, RightStick aims) one way, or lets it go with Vector2.zero,
+    /// and steps the frame in which the stick writes Core's axes.</summary>
+    public static void Stick(string name, Vector2 direction)
+    {
+        var stick = GameObject.Find(name).GetComponent<Joystick>();
+        var touch = new UnityEngine.EventSystems.PointerEventData { position = (Vector2)stick.transform.position + direction * 50f };
+        if (direction == Vector2.zero) stick.OnPointerUp(touch); else stick.OnPointerDown(touch);
+        Step();
+    }
+
     /// <summary>A port free now, below 32768 (the system's own picks start there on Linux, so try at random below).</summary>
     public static int FreePort()
     {
