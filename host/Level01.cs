@@ -398,31 +398,8 @@ public static partial class HostScenes
         {
             go.layer = LayerMask.NameToLayer("GoodNPC");
             go.AddComponent<HRDNetMinion>()._currentHealth = 0;
-            var body = go.AddComponent<CapsuleCollider>();
-            body.center = new Vector3(0f, 1f, 0f);
             Interactable(go, InteractType.Turret, InteractableRequrement.Parts);
-            var head = Child(go, "Head", new Vector3(0f, 1.5f, 0f));
-            if (server)
-            {
-                var brain = go.AddComponent<HRDTurretBrain>();
-                brain.SenseRadius = 10f;
-                brain.SenseLayers = HRDGameLayer.EnemyNPC;
-                brain.RotationSpeed = 90f;
-                go.AddComponent<HRDVolitionController>().Objectives = new[]
-                {
-                    Objective<HRDObjectiveAttackOnSightPriority>(ObjectiveTag.InProximity, ObjectiveLevel.Dormant, ObjectiveLevel.Strong, true),
-                };
-            }
-            else
-            {
-                var animator = head.AddComponent<Animator>();
-                animator.AddParameter("state", AnimatorControllerParameterType.Int);
-                var ghost = go.AddComponent<HRDGhostTurretBrain>();
-                ghost.animCtrl = animator;
-                ghost.turretHead = head;
-                ghost.Explosions = ExplosionPrefab();
-                EnemyRifle(go, 4f).TargetLayers = HRDGameLayer.EnemyNPC;
-            }
+            TurretBody(go, server, HRDGameLayer.EnemyNPC, ScriptableObject.CreateInstance<HRDObjectiveAttackOnSightPriority>());
         });
     }
 

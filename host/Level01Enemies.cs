@@ -244,33 +244,40 @@ public static partial class HostScenes
         {
             EnemyData<HRDNetMinion>(go, 200);
             go.layer = LayerMask.NameToLayer("NPC");
-            var body = go.AddComponent<CapsuleCollider>();
-            body.center = new Vector3(0f, 1f, 0f);
-            var head = Child(go, "Head", new Vector3(0f, 1.5f, 0f));
-            if (server)
-            {
-                var brain = go.AddComponent<HRDTurretBrain>();
-                brain.SenseRadius = 10f;
-                brain.SenseLayers = HRDGameLayer.Player | HRDGameLayer.GoodNPC;
-                brain.RotationSpeed = 90f;
-                var priority = ScriptableObject.CreateInstance<HRDObjectiveAttackOnSightPriority>();
-                priority.PriorityTargetLayer = HRDGameLayer.Player;
-                go.AddComponent<HRDVolitionController>().Objectives = new[]
-                {
-                    new HRDObjective { Tag = ObjectiveTag.InProximity, InitialLevel = ObjectiveLevel.Dormant, LevelOnActivate = ObjectiveLevel.Strong, AlwaysThink = true, Logic = priority },
-                };
-            }
-            else
-            {
-                var animator = head.AddComponent<Animator>();
-                animator.AddParameter("state", AnimatorControllerParameterType.Int);
-                var ghost = go.AddComponent<HRDGhostTurretBrain>();
-                ghost.animCtrl = animator;
-                ghost.turretHead = head;
-                ghost.Explosions = ExplosionPrefab();
-                EnemyRifle(go, 4f);
-            }
+            var priority = ScriptableObject.CreateInstance<HRDObjectiveAttackOnSightPriority>();
+            priority.PriorityTargetLayer = HRDGameLayer.Player;
+            TurretBody(go, server, HRDGameLayer.Player | HRDGameLayer.GoodNPC, priority);
         });
+    }
+
+    /// <summary>A turret's body and head: on the server a brain that turns to the targets it senses,
+    /// on the client a ghost that fires at them and hides the head while dead.</summary>
+    static void TurretBody(GameObject go, bool server, HRDGameLayer targets, HRDObjectiveAttackOnSightPriority priority)
+    {
+        var body = go.AddComponent<CapsuleCollider>();
+        body.center = new Vector3(0f, 1f, 0f);
+        var head = Child(go, "Head", new Vector3(0f, 1.5f, 0f));
+        if (server)
+        {
+            var brain = go.AddComponent<HRDTurretBrain>();
+            brain.SenseRadius = 10f;
+            brain.SenseLayers = targets;
+            brain.RotationSpeed = 90f;
+            go.AddComponent<HRDVolitionController>().Objectives = new[]
+            {
+                new HRDObjective { Tag = ObjectiveTag.InProximity, InitialLevel = ObjectiveLevel.Dormant, LevelOnActivate = ObjectiveLevel.Strong, AlwaysThink = true, Logic = priority },
+            };
+        }
+        else
+        {
+            var animator = head.AddComponent<Animator>();
+            animator.AddParameter("state", AnimatorControllerParameterType.Int);
+            var ghost = go.AddComponent<HRDGhostTurretBrain>();
+            ghost.animCtrl = animator;
+            ghost.turretHead = head;
+            ghost.Explosions = ExplosionPrefab();
+            EnemyRifle(go, 4f).TargetLayers = targets;
+        }
     }
 
     /// <summary>The boss: it engages what it senses and runs one of three attack patterns, which
