@@ -33,10 +33,7 @@ static class EnemyWorld
     public static void StartServer(int port)
     {
         World.Reset();
-        HostScenes.RegisterLevel01();
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Server;
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Server, port, Guid.NewGuid());
         World.Step(2);
     }
 
@@ -139,11 +136,8 @@ static class EnemyWorld
         World.Reset();
         int port = World.FreePort();
         var server = new StandInServer(port);
-        HostScenes.Register("client");
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Client;
         HRDGameUtils.Settings = new HRDGameSettings { Nickname = "alpha" };
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Client, port, Guid.NewGuid());
         server.Until(() => server.Conn != null);
         server.Conn.Send(NewAgentID.Flag, new NewAgentID { ID = Me });
         server.Send(true, State(GeneratorID, HRDSpawnID.Generator, StateType.Idle, 3f, 4f), State(Me, HRDSpawnID.Player_Rifle, StateType.Navigate, 0f, 0f));

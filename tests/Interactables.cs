@@ -15,10 +15,7 @@ public class Interactables
     static void StartServer()
     {
         World.Reset();
-        HostScenes.RegisterLevel01();
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)World.FreePort(), MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Server;
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Server, World.FreePort(), Guid.NewGuid());
         World.Step(2);
     }
 
@@ -65,11 +62,8 @@ public class Interactables
         net.RegisterHandler(PlayerRegister.Flag, m => conn = m.conn);
         net.RegisterHandler(BucketSync.Flag, m => received.AddRange(m.ReadMessage<BucketSync>().Messages));
         Assert.True(net.Listen(port));
-        HostScenes.Register("client");
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Client;
         HRDGameUtils.Settings = new HRDGameSettings { Nickname = "alpha" };
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Client, port, Guid.NewGuid());
         World.StepUntil(() => { net.Update(); return conn != null; });
 
         conn.Send(NewAgentID.Flag, new NewAgentID { ID = Me });

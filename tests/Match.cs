@@ -18,10 +18,7 @@ public class Match
     static void StartServer(int port)
     {
         World.Reset();
-        HostScenes.RegisterLevel01();
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Server;
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Server, port, Guid.NewGuid());
         World.Step(2);
     }
 
@@ -221,11 +218,8 @@ public class Match
     {
         int port = World.FreePort();
         var server = new StandInServer(port);
-        HostScenes.Register("client");
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = match };
-        HRDGameUtils.DataNetType = HRDNetType.Client;
         HRDGameUtils.Settings = new HRDGameSettings { Nickname = "alpha", LastWeapon = HRDWeaponType.Shotgun, LastColor = HRDColorID.Blue, LastMatchID = match };
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Client, port, match);
 
         server.Until(() => server.Registers.Count > 0);
         server.Conn.Send(NewAgentID.Flag, new NewAgentID { ID = Me });

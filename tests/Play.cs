@@ -48,10 +48,7 @@ class MatchPeer
     {
         World.Reset();
         var peer = new MatchPeer();
-        HostScenes.RegisterLevel01();
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)peer.Port, MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Client;
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Client, peer.Port, Guid.NewGuid());
         peer.StepUntil(() => peer.Conn != null);
         peer.Conn.Send(NewAgentID.Flag, new NewAgentID { ID = Me });
         peer.Send(State(Me, Me, player, 3f, 4f, 0f));
@@ -233,10 +230,7 @@ public class Play
     public void J21_WallMendsItselfAndStandsAgainAfterItsCountdown()
     {
         World.Reset();
-        HostScenes.RegisterLevel01();
-        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)World.FreePort(), MatchID = Guid.NewGuid() };
-        HRDGameUtils.DataNetType = HRDNetType.Server;
-        SceneManager.LoadScene(HostScenes.Level01);
+        World.LoadLevel01(HRDNetType.Server, World.FreePort(), Guid.NewGuid());
         World.Step(2);
         var repair = UnityEngine.Object.FindObjectOfType<HRDSelfRepair>();
         var wall = repair.GetComponent<HRDEntityData>();

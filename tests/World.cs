@@ -18,6 +18,15 @@ public static class World
         SceneManager.LoadScene(HostScenes.Register(program));
     }
 
+    /// <summary>Loads level01 as the action server (Server) or the lobby client (Client) does on StartGame.</summary>
+    public static void LoadLevel01(HRDNetType side, int port, Guid match)
+    {
+        HostScenes.Register(side == HRDNetType.Server ? "actionserver" : "client");
+        HRDGameUtils.Data = new StartGameData { IP = "127.0.0.1", Port = (short)port, MatchID = match };
+        HRDGameUtils.DataNetType = side;
+        SceneManager.LoadScene(HostScenes.Level01);
+    }
+
     public static void Reset(params string[] args)
     {
         EngineLoop.Reset();
