@@ -49,7 +49,7 @@ namespace UnityEngine
             foreach (var c in source.components)
             {
                 if (c is Transform || c.destroyed) continue;
-                var copy = go.AddComponentInternal(c.GetType(), true);
+                var copy = go.AddComponentInternal(c.GetType());
                 if (c is Behaviour b) ((Behaviour)copy).enabled = b.enabled;
                 if (c is Collider col) ((Collider)copy).enabled = col.enabled;
                 map[c] = copy;

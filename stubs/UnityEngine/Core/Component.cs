@@ -35,9 +35,8 @@ namespace UnityEngine
             set
             {
                 if (enabledFlag == value) return;
-                bool wasActive = isActiveAndEnabled && EngineLoop.IsAwake(this);
                 enabledFlag = value;
-                EngineLoop.EnabledChanged(this, wasActive);
+                EngineLoop.ActivationChanged(gameObject);
             }
         }
 

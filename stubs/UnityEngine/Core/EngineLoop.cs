@@ -78,8 +78,6 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> LiveObjects() { return world.Where(g => !g.destroyed).ToArray(); }
 
-        internal static bool IsAwake(Component c) { return awoken.Contains(c); }
-
         static bool Held(GameObject go) { return go.isAsset || buildDepth > 0; }
 
         internal static void ComponentAdded(Component c)
@@ -90,11 +88,6 @@ namespace UnityEngine
         internal static void ActivationChanged(GameObject go)
         {
             if (!Held(go)) Refresh(go);
-        }
-
-        internal static void EnabledChanged(Behaviour b, bool wasActive)
-        {
-            if (!Held(b.gameObject)) Refresh(b.gameObject);
         }
 
         /// <summary>Brings a hierarchy's messages in line with its activation: Awake, OnEnable, OnDisable.</summary>
@@ -160,8 +153,6 @@ namespace UnityEngine
             methodCache[key] = m;
             return m;
         }
-
-        internal static bool HasMessage(Component c, string name, int argCount) { return FindMethod(c.GetType(), name, argCount) != null; }
 
         internal static void CallMessage(Component c, string name, params object[] args)
         {

@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = EngineLoop.BuildingAsset;
-            AddComponentInternal(typeof(RectTransform).IsAssignableFrom(components.FirstOrDefault() ?? typeof(object)) ? typeof(RectTransform) : typeof(Transform), false);
+            AddComponentInternal(typeof(RectTransform).IsAssignableFrom(components.FirstOrDefault() ?? typeof(object)) ? typeof(RectTransform) : typeof(Transform));
             EngineLoop.Register(this);
             foreach (var t in components)
                 if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
@@ -61,7 +61,7 @@ namespace UnityEngine
                 if (type == typeof(RectTransform) && !(transform is RectTransform)) return ReplaceTransform();
                 return transform;
             }
-            var c = AddComponentInternal(type, true);
+            var c = AddComponentInternal(type);
             EngineLoop.ComponentAdded(c);
             return c;
         }
@@ -79,7 +79,7 @@ namespace UnityEngine
             return rt;
         }
 
-        internal Component AddComponentInternal(Type type, bool instanceFields)
+        internal Component AddComponentInternal(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
