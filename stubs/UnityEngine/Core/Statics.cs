@@ -86,7 +86,7 @@ namespace UnityEngine
         internal static void Reset() { axes.Clear(); keysDown.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
     }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271 }
+    public enum KeyCode { Return = 13 }
 
     public static class Screen
     {

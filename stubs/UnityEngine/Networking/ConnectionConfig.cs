@@ -18,14 +18,11 @@ namespace UnityEngine.Networking
 
     public enum QosType
     {
-        Unreliable, UnreliableFragmented, UnreliableSequenced, Reliable, ReliableFragmented,
-        ReliableSequenced, StateUpdate, ReliableStateUpdate, AllCostDelivery,
-        UnreliableFragmentedSequenced, ReliableFragmentedSequenced
+        ReliableSequenced
     }
 
     public enum NetworkError
     {
-        Ok, WrongHost, WrongConnection, WrongChannel, NoResources, BadMessage, Timeout,
-        MessageToLong, WrongOperation, VersionMismatch, CRCMismatch, DNSFailure, UsageError
+        Ok, Timeout
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.Networking
         private readonly ReadOnlyCollection<NetworkConnection> m_ReadOnlyConnections;
         private readonly ConcurrentQueue<Received> m_Queue = new ConcurrentQueue<Received>();
         private TcpListener m_Listener;
-        private int m_MaxConnections = int.MaxValue;
         private int m_LastConnectionId;
 
         public NetworkServerSimple()
@@ -39,7 +38,6 @@ namespace UnityEngine.Networking
 
         public bool Configure(ConnectionConfig config, int maxConnections)
         {
-            m_MaxConnections = maxConnections;
             return true;
         }
 
@@ -130,7 +128,7 @@ namespace UnityEngine.Networking
                 NetworkConnection conn = received.conn;
                 if (received.body == null && received.msgType == MsgType.Connect)
                 {
-                    if (m_Listener == null || LiveConnections() >= m_MaxConnections)
+                    if (m_Listener == null)
                     {
                         conn.Close();
                         continue;
@@ -158,19 +156,6 @@ namespace UnityEngine.Networking
                 }
                 NetworkMessage.Dispatch(m_Handlers, received);
             }
-        }
-
-        private int LiveConnections()
-        {
-            int live = 0;
-            foreach (NetworkConnection conn in m_Connections)
-            {
-                if (conn != null)
-                {
-                    live++;
-                }
-            }
-            return live;
         }
 
         /// <summary>Closes every connection (the peers see it); no Disconnect handler runs here.</summary>
