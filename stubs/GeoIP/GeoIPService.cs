@@ -1,6 +1,6 @@
 // Stand-in for a public geo-IP lookup web service: GET /<ip> answers JSON.
 // Serves http://127.0.0.1:PORT/<ip> from the small made-up range table ranges.csv shipped beside it.
-// An IP not in the table (or not IPv4) answers 200 with empty country/region/time zone.
+// An IP not in the table answers 200 with empty country/region/time zone.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,15 +34,11 @@ public static class GeoIPService
         return listener;
     }
 
-    /// <summary>Looks an IP up in the table; unknown IPs give empty fields.</summary>
-    public static GeoRecord Lookup(string ip)
+    /// <summary>Looks an IPv4 address up in the table; unknown ones give empty fields.</summary>
+    private static GeoRecord Lookup(string ip)
     {
-        LoadTable();
-        var record = new GeoRecord { ip = ip ?? "" };
-        if (!IPAddress.TryParse(ip ?? "", out IPAddress address)) return record;
-        if (address.Equals(IPAddress.IPv6Loopback)) address = IPAddress.Loopback;
-        if (address.IsIPv4MappedToIPv6) address = address.MapToIPv4();
-        if (address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork) return record;
+        var record = new GeoRecord { ip = ip };
+        if (!IPAddress.TryParse(ip, out IPAddress address) || address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork) return record;
         uint value = ToUInt(address);
         foreach (Range r in table)
         {
@@ -70,7 +66,7 @@ public static class GeoIPService
                 await context.Response.OutputStream.WriteAsync(body);
                 context.Response.Close();
             }
-            catch (Exception) { try { context.Response.Abort(); } catch (Exception) { } }
+            catch (Exception) { context.Response.Abort(); }
         }
     }
 
