@@ -118,6 +118,13 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
             data.IP = IP;
             data.Port = Port;
             data.DateTimeGameStarted = started.Ticks;
+            HRDNetManager manager = Singleton<HRDNetManager>.Instance;
+            iHRDNetServerBase match = manager != null ? manager.Handler as iHRDNetServerBase : null;
+            if (match != null)
+            {
+                data.ConnectedPlayers = (byte)(match.NumberOfConnections - match.NumberOfTimeouts);
+                data.DisconnectedPlayers = (byte)match.NumberOfTimeouts;
+            }
             _actClient.Send(HRDNetManager.NetCommand.GameServerStatus, data);
 
             yield return new WaitForSecondsRealtime(PingTime);

@@ -378,6 +378,10 @@ public class HRDNetLobby : iHRDNetServerBase
 
         if (_connectedListeners.Count > 0 && _gameServerStatus.Count > 0)
         {
+            foreach (var key in _gameServerStatus.Keys)
+            {
+                _gameServerStatus[key].Status = (byte)_gameServers[key].Status;
+            }
             BucketSync msg = new BucketSync();
             msg.Messages.AddRange(_gameServerStatus.Values.ToArray());
 
@@ -528,6 +532,7 @@ public class HRDNetLobby : iHRDNetServerBase
 
                     node.Connection.Send(HRDNetManager.NetCommand.StartGame, sgd);
                     gameStarting = false;
+                    Manager.BroadcastEvent("GameStartCountdown", "false");
                 }
                 else
                 {

@@ -66,6 +66,25 @@ public abstract class iHRDNetServerBase : iHRDNetHandler
 		get { return 0; }
 	}
 
+	/// <summary>
+	/// The registered players whose connection is lost, in their 30 seconds before de-registration.
+	/// </summary>
+	public int NumberOfTimeouts
+	{
+		get
+		{
+			int count = 0;
+			foreach (ulong playerID in _timeouts.Keys)
+			{
+				if (_connectionMap.ContainsKey(playerID))
+				{
+					count++;
+				}
+			}
+			return count;
+		}
+	}
+
 	public override bool Ping()
 	{
 		if (!IsServerActive)

@@ -36,6 +36,15 @@ public class ActionServer : IDisposable
         Assert.Equal((HRDNetType.Server, match), (HRDGameUtils.DataNetType, HRDGameUtils.Data.MatchID));
         Assert.NotEqual(0L, pings[pings.Count - 1].DateTimeGameStarted);
 
+        // the ping counts the match's players for the server browser: one connected, then one lost
+        var player = new NetworkClient();
+        player.Connect("127.0.0.1", port);
+        World.StepUntil(() => player.isConnected);
+        player.Send(PlayerRegister.Flag, new PlayerRegister { Nickname = "alpha" });
+        World.StepUntil(() => { lobby.Update(); return pings[pings.Count - 1].ConnectedPlayers == 1; });
+        player.Disconnect();
+        World.StepUntil(() => { lobby.Update(); return (pings[pings.Count - 1].ConnectedPlayers, pings[pings.Count - 1].DisconnectedPlayers) == (0, 1); });
+
         Core.BroadcastEvent("ChangeGameState", this, HRDGameState.GameOverByDeath);
         World.StepUntil(() => { lobby.Update(); return pings[pings.Count - 1].Status == (byte)HRDGameStatus.GameOver; });
     }

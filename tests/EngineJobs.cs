@@ -96,8 +96,10 @@ public class EngineJobs
         var screen = ui.OpenReplace(HRDGameUI.LoadScreen, 1f).GetComponent<HRDUILevelLoading>();
         World.Step();
         Assert.Equal(("0%", 0f), (screen.Percent.text, screen.ProgressBar.fillAmount));
-        for (int i = 0; i < 60 && screen.Percent.text != "50%"; i++) World.Step();
-        Assert.Equal(0.5f, screen.ProgressBar.fillAmount);
+        for (int i = 0; i < 60 && screen.Percent.text == "0%"; i++) World.Step();
+        Assert.Equal(("25%", 0.25f, false), (screen.Percent.text, screen.ProgressBar.fillAmount, screen == null));
+        Assert.NotEqual(level, SceneManager.GetActiveScene().name);
+        World.Step(3);
         Assert.Equal(level, SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("LevelRoot"));
         Assert.True(ui == null);
@@ -448,6 +450,23 @@ public class EngineJobs
         World.Step(10);
         Assert.Equal(new ulong[] { 7 }, received.OfType<KillSyncData>().Select(k => k.ID));
         peer.Shutdown();
+        Assert.Empty(EngineLoop.Exceptions);
+
+        // TempPlayerGoto on the server's level01: a left click on the ground spawns a minion there
+        World.Reset();
+        World.LoadLevel01(HRDNetType.Server, World.FreePort(), Guid.NewGuid());
+        World.Step(2);
+        new GameObject("TempPlayerGoto").AddComponent<TempPlayerGoto>();
+        Input.mousePosition = new Vector3(1400f, 300f, 0f);
+        RaycastHit ground;
+        Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out ground));
+        Assert.Equal("Ground", ground.collider.name);
+        var before = UnityEngine.Object.FindObjectsOfType<HRDMinionShooterBrain>();
+        Input.mouseButtonsDown.Add(0);
+        World.Step();
+        Input.mouseButtonsDown.Clear();
+        var spawned = UnityEngine.Object.FindObjectsOfType<HRDMinionShooterBrain>().Except(before).Single();
+        Assert.True(Vector3.Distance(new Vector3(ground.point.x, 0f, ground.point.z), spawned.transform.position) < 0.5f); // it has begun to walk
         Assert.Empty(EngineLoop.Exceptions);
     }
 }

@@ -49,6 +49,14 @@ public class Lobby : IDisposable
         string status = UnityEngine.Object.FindObjectOfType<HRDLobbyStatus>().GetComponent<Text>().text;
         Assert.Contains("Players At Lobby: 1", status);
         Assert.Contains("Server: Standby\nIP: 127.0.0.1   Port: 8081", status);
+
+        // the server browser's row of a server that went away reads NotConnected
+        var listener = new LobbyPeer(port);
+        listener.Client.Send(RegisterListener.Flag, new RegisterListener());
+        World.StepUntil(() => listener.Servers.Count > 0);
+        Assert.Equal((byte)HRDGameStatus.Standby, listener.Servers[0].Status);
+        server.Client.Disconnect();
+        World.StepUntil(() => listener.Servers[listener.Servers.Count - 1].Status == (byte)HRDGameStatus.NotConnected);
     }
 
     [Fact]
@@ -135,6 +143,7 @@ public class Lobby : IDisposable
         World.StepUntil(() => ready.Starts.Count == 1 && server.Starts.Count == 1, 10f, 0.5f);
         Assert.Equal(("127.0.0.1", (short)8081, server.Starts[0].MatchID), (ready.Starts[0].IP, ready.Starts[0].Port, ready.Starts[0].MatchID));
         Assert.Empty(waiting.Starts);
+        World.StepUntil(() => waiting.Events.Last() == "GameStartCountdown:false;"); // its war room hides the countdown
         Assert.Empty(EngineLoop.Exceptions);
     }
 
@@ -201,12 +210,18 @@ class LobbyPeer
     public readonly List<StartGameData> Starts = new List<StartGameData>();
     public readonly List<string> Events = new List<string>();
     public readonly Dictionary<string, PlayerRegister> Rows = new Dictionary<string, PlayerRegister>();
+    public readonly List<GameServerPing> Servers = new List<GameServerPing>();
 
     public LobbyPeer(int port)
     {
         Client.RegisterHandler(LobbyState.Flag, m => States.Add((LobbyResponse)m.ReadMessage<LobbyState>().Response));
         Client.RegisterHandler(StartGameData.Flag, m => Starts.Add(m.ReadMessage<StartGameData>()));
-        Client.RegisterHandler(BucketSync.Flag, m => { foreach (var r in m.ReadMessage<BucketSync>().Messages.OfType<PlayerRegister>()) Rows[r.Nickname] = r; });
+        Client.RegisterHandler(BucketSync.Flag, m =>
+        {
+            var messages = m.ReadMessage<BucketSync>().Messages;
+            foreach (var r in messages.OfType<PlayerRegister>()) Rows[r.Nickname] = r;
+            Servers.AddRange(messages.OfType<GameServerPing>());
+        });
         Client.RegisterHandler(EventBroadcastData.Flag, m => { var e = m.ReadMessage<EventBroadcastData>(); Events.Add(e.EventName + ":" + e.Arguments); });
         Client.Connect("127.0.0.1", port);
         World.StepUntil(() => Client.isConnected);

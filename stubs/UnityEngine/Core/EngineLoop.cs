@@ -269,9 +269,10 @@ namespace UnityEngine
             foreach (var d in destroyQueue.ToArray())
                 if (d.Value <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.Key); }
             inFrame = false;
+            // An asynchronous load takes a few frames, its progress rising by a quarter each.
             if (pendingAsync != null)
             {
-                if (pendingAsync.progress < 0.5f) pendingAsync.progress = 0.5f;
+                if (pendingAsync.progress < 0.75f) pendingAsync.progress += 0.25f;
                 else { var op = pendingAsync; pendingAsync = null; LoadNow(pendingScene); op.progress = 1f; op.isDone = true; pendingScene = null; }
             }
             else if (pendingScene != null) { var name = pendingScene; pendingScene = null; LoadNow(name); }

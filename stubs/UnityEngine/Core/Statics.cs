@@ -82,8 +82,10 @@ namespace UnityEngine
         /// <summary>The keys pressed this frame: a caller adds a key, steps a frame, and removes it.</summary>
         public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        internal static void Reset() { axes.Clear(); keysDown.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
+        /// <summary>The mouse buttons pressed this frame (0 left, 1 right), set as keysDown is.</summary>
+        public static readonly HashSet<int> mouseButtonsDown = new HashSet<int>();
+        public static bool GetMouseButtonDown(int button) { return mouseButtonsDown.Contains(button); }
+        internal static void Reset() { axes.Clear(); keysDown.Clear(); mouseButtonsDown.Clear(); mousePresent = false; mousePosition = Vector3.zero; }
     }
 
     public enum KeyCode { Return = 13 }
