@@ -27,27 +27,42 @@ public class HRDInteractable : MonoBehaviour {
     /// </summary>
     private List<GameObject> _engaged = new List<GameObject>();
 
+    /// <summary>
+    /// A state set from elsewhere (the other side's copy) leaves a use running here InUse and the
+    /// users still inside engaged; this object's own changes go through SetState.
+    /// </summary>
     public InteractState ItemState {
         get { return _itemState; }
         set {
-            _itemState = value;
-            // Leaving InUse by any road ends the use without an exchange.
-            if (value != InteractState.InUse && _use != null) {
-                StopCoroutine(_use);
-                _use = null;
-            }
-            if (OnChangeState != null) {
-                OnChangeState(_itemState, _user);
-            }
-            // Once neither engaged nor in use, the users inside are no longer engaged.
-            if (value != InteractState.Engaged && value != InteractState.InUse) {
-                foreach (GameObject userObject in _engaged) {
-                    Core.BroadcastEvent("OnInteractableEngage", this, false, userObject, Requirement);
+            if (value == InteractState.Engaged || value == InteractState.Enabled) {
+                if (_use != null) {
+                    value = InteractState.InUse;
+                } else if (_engaged.Count > 0) {
+                    value = InteractState.Engaged;
                 }
-                _engaged.Clear();
             }
-            SendState();
+            SetState(value);
         }
+    }
+
+    void SetState(InteractState value) {
+        _itemState = value;
+        // Leaving InUse by any road ends the use without an exchange.
+        if (value != InteractState.InUse && _use != null) {
+            StopCoroutine(_use);
+            _use = null;
+        }
+        if (OnChangeState != null) {
+            OnChangeState(_itemState, _user);
+        }
+        // Once neither engaged nor in use, the users inside are no longer engaged.
+        if (value != InteractState.Engaged && value != InteractState.InUse) {
+            foreach (GameObject userObject in _engaged) {
+                Core.BroadcastEvent("OnInteractableEngage", this, false, userObject, Requirement);
+            }
+            _engaged.Clear();
+        }
+        SendState();
     }
 
     /// <summary>
@@ -59,7 +74,7 @@ public class HRDInteractable : MonoBehaviour {
             return false;
         }
         _user = user;
-        ItemState = InteractState.InUse;
+        SetState(InteractState.InUse);
         _use = StartCoroutine(Use());
         return true;
     }
@@ -69,7 +84,7 @@ public class HRDInteractable : MonoBehaviour {
     /// </summary>
     public void StopInteracting() {
         if (_itemState == InteractState.InUse) {
-            ItemState = InteractState.Engaged;
+            SetState(InteractState.Engaged);
         }
     }
 
@@ -105,7 +120,7 @@ public class HRDInteractable : MonoBehaviour {
                 Revive();
                 break;
         }
-        ItemState = next;
+        SetState(next);
     }
 
     /// <summary>
@@ -160,7 +175,7 @@ public class HRDInteractable : MonoBehaviour {
         _engaged.Add(userObject);
         if (_itemState == InteractState.Enabled) {
             _user = user;
-            ItemState = InteractState.Engaged;
+            SetState(InteractState.Engaged);
         }
         Core.BroadcastEvent("OnInteractableEngage", this, true, userObject, Requirement);
     }
@@ -174,7 +189,7 @@ public class HRDInteractable : MonoBehaviour {
         }
         Core.BroadcastEvent("OnInteractableEngage", this, false, other.gameObject, Requirement);
         if (_engaged.Count == 0) {
-            ItemState = InteractState.Enabled;
+            SetState(InteractState.Enabled);
         }
     }
 }

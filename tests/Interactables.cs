@@ -32,6 +32,34 @@ public class Interactables
         World.StepUntil(() => generator.Health > 40, 20f, 0.1f);
         Assert.Equal(generator.CurrentMaxHealth, generator.Health);
         Assert.Equal(InteractableRequrement.None, drone.InventoryContent);
+
+        // A client's copy of the generator, engaged by a player walking past, reports its state
+        // while the drone's next delivery runs: the delivery still ends, and the drone delivers again.
+        var use = generator.GetComponent<HRDInteractable>();
+        var client = new NetworkClient();
+        client.Connect("127.0.0.1", HRDGameUtils.Data.Port);
+        World.StepUntil(() => client.isConnected);
+        int changes = 0;
+        use.OnChangeState += (state, user) => changes++;
+        Action<InteractState> report = state =>
+        {
+            int seen = changes;
+            var bucket = new BucketSync();
+            bucket.Messages.Add(new InteractableData { ID = generator.ID, OwnerID = 5, Context = (byte)generator.Context, State = (byte)state });
+            client.Send(BucketSync.Flag, bucket);
+            World.StepUntil(() => changes > seen, 5f, 0.01f);
+        };
+        for (int trip = 0; trip < 2; trip++)
+        {
+            generator.Health = 40;
+            World.StepUntil(() => use.ItemState == InteractState.InUse, 20f, 0.1f);
+            report(InteractState.Engaged);
+            report(InteractState.Enabled);
+            Assert.Equal(InteractState.InUse, use.ItemState);
+            World.StepUntil(() => generator.Health > 40, 5f, 0.1f);
+            Assert.Equal(InteractableRequrement.None, drone.InventoryContent);
+        }
+        client.Shutdown();
         Assert.Empty(EngineLoop.Exceptions);
     }
 
