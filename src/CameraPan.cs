@@ -35,7 +35,7 @@ public class CameraPan : MonoBehaviour {
             Vector3 pos = (Vector3)args[0];
             Vector3 facing = transform.forward;
             facing.Normalize();
-            Plane targetPlane = new Plane(Vector3.up, pos.y); // Get the plane representing the new Y position
+            Plane targetPlane = new Plane(Vector3.up, -pos.y); // Get the plane representing the new Y position
             Ray pointedPosition = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0)); // Raycast from the dead center of the screen towards where the camera is facing
 
             float point = 0.0f;
@@ -60,14 +60,13 @@ public class CameraPan : MonoBehaviour {
             if (mouse.x < -InnerBoarder || mouse.y < -InnerBoarder || mouse.x > Screen.width + OuterBoarder || mouse.y > Screen.height + OuterBoarder)
                 return;
 
-            // Left and top edges trigger inside the InnerBoarder margin, right and bottom only at
-            // or beyond the screen edge.
+            // Each edge triggers inside the InnerBoarder margin.
             if (mouse.x < InnerBoarder)
                 moveVector = Vector3.right * -MoveSpeed;
-            else if (mouse.x >= Screen.width)
+            else if (mouse.x >= Screen.width - InnerBoarder)
                 moveVector = Vector3.right * MoveSpeed;
 
-            if (mouse.y < 0)
+            if (mouse.y < InnerBoarder)
                 moveVector += Vector3.forward * -MoveSpeed;
             else if (mouse.y >= Screen.height - InnerBoarder)
                 moveVector += Vector3.forward * MoveSpeed;

@@ -295,6 +295,32 @@ public class Play
     }
 
     [Fact]
+    public void J22_ServerCameraPansAtTheRightAndBottomEdgesAndCentresAFocusedPoint()
+    {
+        Side(HRDNetType.Server);
+        Transform camera = null;
+        EngineLoop.Build(() =>
+        {
+            camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraPan)).transform;
+            camera.tag = "MainCamera";
+            camera.SetPositionAndRotation(new Vector3(0f, 20f, -14f), Quaternion.Euler(55f, 0f, 0f));
+        });
+        Input.mousePosition = new Vector3(Screen.width - 1, Screen.height - 1);
+        World.Step(3);
+        Assert.True(camera.position.x > 0f && camera.position.z > -14f);
+        Input.mousePosition = new Vector3(Screen.width / 2, 0f);
+        var z = camera.position.z;
+        World.Step(3);
+        Assert.True(camera.position.z < z);
+
+        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
+        Core.BroadcastEvent("FocusCamera", this, new Vector3(4f, 2f, 6f), false);
+        World.Step(300);
+        var look = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f));
+        Assert.True(Vector3.Distance(look.origin + look.direction * ((look.origin.y - 2f) / -look.direction.y), new Vector3(4f, 2f, 6f)) < 0.05f);
+    }
+
+    [Fact]
     public void J30_MusicFollowsTheWavesAndTheWeaponHasItsClip()
     {
         var peer = MatchPeer.Level01(HRDSpawnID.Player_Shotgun);
