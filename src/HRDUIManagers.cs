@@ -146,8 +146,8 @@ public class HRDUIManagers : SimpleSingleton<HRDUIManagers> {
 	{
 		if (uiObj != null)
 		{
-			// Also halts the main fade-in, so an opening screen can be left at partial alpha.
-			if(mainco !=null) {
+			// Also halts the main fade-in when the main screen itself closes.
+			if(mainco !=null && uiObj == CurrentUIObject) {
 				StopCoroutine(mainco);
 			}
 			CanvasGroup cg = uiObj.GetComponent<CanvasGroup> ();

@@ -48,9 +48,9 @@ public class Joystick : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IDr
             else
                 currentAxis.y = Mathf.Max(offsetRange.y, currentAxis.y);
 
-            // Output is direction only, always unit length while off-center, so how far the knob
-            // is pushed does not change its magnitude.
-            Vector2 axis = currentAxis.normalized;
+            // Output is direction only, always unit length while held off-center, so how far the
+            // knob is pushed does not change its magnitude; once released it is zero.
+            Vector2 axis = isDragging ? currentAxis.normalized : Vector2.zero;
             Core.SetAxis(axisName + "x", axis.x);
             Core.SetAxis(axisName + "y", axis.y);
             

@@ -72,7 +72,7 @@ public class EngineJobs
             l.Percent = Child<Text>(g, "Percent");
             l.ProgressBar = Child<Image>(g, "Bar");
         });
-        var ui = Screens(HRDGameUI.LogoIntro, 1f, (HRDGameUI.LogoIntro, ScreenPrefab("Logo")), (HRDGameUI.StartMenu, ScreenPrefab("Menu")), (HRDGameUI.LoadScreen, loading));
+        var ui = Screens(HRDGameUI.LogoIntro, 1f, (HRDGameUI.LogoIntro, ScreenPrefab("Logo")), (HRDGameUI.StartMenu, ScreenPrefab("Menu")), (HRDGameUI.LoadScreen, loading), (HRDGameUI.Credits, ScreenPrefab("Credits")));
 
         World.Step();
         var logo = ui.CurrentUIObject;
@@ -84,6 +84,7 @@ public class EngineJobs
         Assert.Equal(1f, logoGroup.alpha);
 
         var menu = ui.OpenReplace(HRDGameUI.StartMenu);
+        ui.Close(ui.Open(HRDGameUI.Credits));
         World.Step(6);
         Assert.True(logo != null && logoGroup.alpha < 1f && logoGroup.alpha > 0f);
         World.Step(8);
@@ -258,6 +259,11 @@ public class EngineJobs
         Assert.Equal(0.8f, Core.GetAxis("Lefty"), 4);
         Assert.Equal(8f, stick.JoystickKnub.localPosition.y, 4);
         stick.OnPointerUp(new PointerEventData { position = new Vector2(100, 100) });
+        World.Step();
+        Assert.Equal((0f, 0f), (Core.GetAxis("Leftx"), Core.GetAxis("Lefty")));
+        stick.OnPointerDown(new PointerEventData { position = new Vector2(130, 140) });
+        World.Step();
+        stick.OnPointerUp(new PointerEventData { position = new Vector2(130, 140) });
         World.Step();
         Assert.Equal((0f, 0f), (Core.GetAxis("Leftx"), Core.GetAxis("Lefty")));
 
