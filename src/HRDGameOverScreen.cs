@@ -56,11 +56,15 @@ public class HRDGameOverScreen:MonoBehaviour
         if (done)
             return;
 
+        int state;
+        // A state that is not over (play starts or resumes) leaves the panel as it is.
+        if (int.TryParse(args[0] as string, out state) && (HRDGameState)state == HRDGameState.Ingame)
+            return;
+
         MainMessage.text = "Game Over";
         CancelButton.gameObject.SetActive(false);
         gameObject.SetActive(true);
 
-        int state;
         // The state arrives as a string; if it does not parse, the panel still shows "Game Over"
         // with the previous submessage.
         if (int.TryParse(args[0] as string, out state))

@@ -273,6 +273,8 @@ public class Match
         World.Reset();
         var server = StartClient(Guid.NewGuid());
         var panel = Hud<HRDGameOverScreen>();
+        Core.BroadcastEvent("ChangeGameState", this, ((int)HRDGameState.Ingame).ToString());
+        Assert.False(panel.gameObject.activeSelf);
 
         server.Send(false, Event(0, "ChangeGameState", ((int)HRDGameState.GameOverByGeneratorDeplete) + ";"));
         server.Until(() => panel.gameObject.activeSelf);
