@@ -26,6 +26,11 @@ public class HRDInteractProgressBar:MonoBehaviour
         ParentBar.gameObject.SetActive(false);
     }
 
+    void OnDestroy()
+    {
+        Interactable.OnChangeState -= Interactable_OnChangeState;
+    }
+
     private void Interactable_OnChangeState(InteractState state, IInteractableUser user)
     {
         switch (state)

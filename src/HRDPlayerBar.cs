@@ -55,16 +55,16 @@ public class HRDPlayerBar : MonoBehaviour {
     {
         float TurrentPower;
 
-        TurrentPower = (float)cur_health / (float)max_health;
-        HPBar.fillAmount = TurrentPower;
+        TurrentPower = (float)cur_turrentPower / (float)max_turrentPower;
+        ITPBar.fillAmount = TurrentPower;
     }
 
     void SetGP()
     {
         float GP;
 
-        GP = (float)cur_health / (float)max_health;
-        HPBar.fillAmount = GP;
+        GP = (float)cur_GP / (float)max_GP;
+        GPBar.fillAmount = GP;
     }
 
     void OnPlayerHealthChange(object sender, params object[] args)

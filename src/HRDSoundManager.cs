@@ -27,9 +27,9 @@ public class HRDSoundManager : SimpleSingleton<HRDSoundManager> {
 	
 	// Use this for initialization
 	void Start () {
-		// Only assigns the clip; nothing here starts playback.
 		if(AutoPlayBGMusic){
 			audioSource.clip = FreeRoam;
+			audioSource.Play();
 		}
 	}
 	

@@ -35,13 +35,13 @@ public class HRDWaveCountDown : MonoBehaviour {
         if (!finishedCountdown)
             return;
 
-        if (hidetext != null)
-            StopCoroutine(hidetext);
-
         string countdownString = args[0] as string;
-        // A non-numeric countdown string leaves the text hidden and the state unchanged.
+        // A non-numeric countdown string leaves the text and the state unchanged.
         if (Single.TryParse(countdownString, out _currentCountDown))
         {
+            if (hidetext != null)
+                StopCoroutine(hidetext);
+
             text.enabled = true;
             finishedCountdown = false;
             // Dismiss text once we reach 0, add some delay beyond that
@@ -50,6 +50,8 @@ public class HRDWaveCountDown : MonoBehaviour {
             // Do we have a written version for a countdown
             if (args[1] is string)
                 title = (string)args[1];
+            else
+                title = string.Empty;
         }
 
     }
