@@ -37,7 +37,7 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
             string temp2 = Core.GetArgumentValue("-port", args);
             if(!string.IsNullOrEmpty(temp2) && short.TryParse(temp2, out aux))
             {
-                IP = temp;
+                IP = string.IsNullOrEmpty(temp) ? IP : temp;
                 Port = aux;
             }
 
@@ -45,7 +45,7 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
             temp2 = Core.GetArgumentValue("-lobbyport", args);
             if (!string.IsNullOrEmpty(temp2) && short.TryParse(temp2, out aux))
             {
-                LobbyIP = temp;
+                LobbyIP = string.IsNullOrEmpty(temp) ? LobbyIP : temp;
                 LobbyPort = aux;
             }
         }

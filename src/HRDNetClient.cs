@@ -255,8 +255,8 @@ public class HRDNetClient : iHRDNetHandler {
 
         private void OnReceiveBucket(NetworkMessage netMsg) {
 
-            // Buckets can still arrive while shutting down or after a server disconnect cleared
-            // the client; they are ignored then.
+            // Buckets can still arrive while shutting down or after the server sent this player
+            // away; they are ignored then.
             if (_client == null || shuttingdown) {
                 return;
             }
@@ -275,7 +275,10 @@ public class HRDNetClient : iHRDNetHandler {
                 _client.connection.Dispose();
             }
 
-            _client = null;
+            // The server sent this player away: no reconnect, and the client stays, disconnected,
+            // for Ping and Uninitialize.
+            _status = HRDNetStatus.Disconnected;
+            shuttingdown = true;
         }
 
         public override void Uninitialize() {

@@ -333,7 +333,7 @@ public class HRDNetLobby : iHRDNetServerBase
     private void OnGameServerPing(NetworkMessage netMsg)
     {
         GameServerPing gameStatus = netMsg.ReadMessage<GameServerPing>();
-        string key = netMsg.conn.address.ToString() + gameStatus.Port.ToString();
+        string key = netMsg.conn.address.ToString() + ":" + gameStatus.Port.ToString();
         
         HRDNetConnectionNode conn = null;
         if(!_gameServers.TryGetValue(key, out conn))
@@ -562,5 +562,6 @@ public class HRDNetLobby : iHRDNetServerBase
         _server.DisconnectAllConnections();
         _server.ClearHandlers();
         _server.Stop();
+        Application.logMessageReceived -= HandleLog;
     }
 }

@@ -56,7 +56,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
             string port = Core.GetArgumentValue("-lobbyport", args);
 
             short portnumber;
-            if (!string.IsNullOrEmpty(port) &&
+            if (!string.IsNullOrEmpty(ip) && !string.IsNullOrEmpty(port) &&
                 System.Int16.TryParse(port, out portnumber))
             {
                 clientData.LobbyIP = ip;
@@ -235,6 +235,8 @@ public class HRDNetLobbyClient : iHRDNetHandler
     {
         if (!_lobbyClient.isConnected)
             Connect();
+        else
+            _status = HRDNetStatus.Connected;
 
         return _lobbyClient.isConnected;
     }

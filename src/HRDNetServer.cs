@@ -122,7 +122,7 @@ public class HRDNetServer : iHRDNetServerBase
 				_generatorBeta = gobj.GetComponent<HRDEntityData>();
 			}
 
-			HRDSyncData data = gobj.GetComponent<HRDSyncData>();
+			HRDSyncData data = gobj.GetComponentInChildren<HRDSyncData>();
 			if ((data.Context & SyncContext.ServerSync) != SyncContext.None)
 			{
 				ulong id = ++_currentID;
@@ -327,7 +327,7 @@ public class HRDNetServer : iHRDNetServerBase
                 byte spawn = msg.GetSpawnID();
                 if (spawn != byte.MaxValue)
                 {
-                    GameObject spawn_go = SpawnObject((HRDSpawnID)spawn, Vector3.zero, Quaternion.identity);
+                    GameObject spawn_go = NoRegisterSpawn((HRDSpawnID)spawn, Vector3.zero, Quaternion.identity);
                     data = spawn_go.GetComponent<HRDEntityData>();
                     data.ID = id;
                     data.Context = context;

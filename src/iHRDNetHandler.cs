@@ -48,15 +48,15 @@ public abstract class iHRDNetHandler {
     /// <summary>
     /// A second message for the same object and flag is merged into the pending one, e.g. two
     /// damage messages of 10 and 15 become one of 25 when Compact accepts them; when it does not,
-    /// the newer message is dropped and the pending one is kept.
+    /// the newer message replaces the pending one.
     /// </summary>
     public virtual void SendCompactMessage(HRDMessageBase msg) {
         HRDMessageBase compactmsg;
         var searchtuple = new Unitilities.Tuples.Tuple<ulong, short>(msg.GetID(), msg.GetFlag());
         if(_messageBucket.TryGetValue(searchtuple, out compactmsg)) {
 
-            if(compactmsg != msg) {
-                compactmsg.Compact(msg);
+            if(compactmsg != msg && !compactmsg.Compact(msg)) {
+                _messageBucket[searchtuple] = compactmsg = msg;
             }
             msg = compactmsg;
         }
@@ -75,8 +75,8 @@ public abstract class iHRDNetHandler {
     public virtual int NumberOfConnections { get { return 0; } }
 
     /// <summary>
-    /// Only IDs present in the delta map are removed from the object map; an object with no
-    /// recorded state stays registered.
+    /// Removes the object and every state recorded for it; an object with no recorded state is
+    /// removed too.
     /// </summary>
     public void UnregisterObject(UInt64 id) {
 		
@@ -88,9 +88,9 @@ public abstract class iHRDNetHandler {
         }
 			
         foreach(var delta in removelist) {
-            _syncObjectMap.Remove(delta.first);
             _deltaMap.Remove(delta);
         }
+        _syncObjectMap.Remove(id);
     }
 
     /// <summary>

@@ -183,7 +183,7 @@ public abstract class iHRDNetServerBase : iHRDNetHandler
 			{
 				NetworkConnection conn = _connectionMap[pair.Key];
 
-				if (conn.lastError == NetworkError.Ok)         // Player returns from timeout
+				if (conn.isConnected && conn.lastError == NetworkError.Ok)         // Player returns from timeout
 				{
 					rvlist.Add(pair.Key);
 					continue;   // Remove this player from the timeout list this time
@@ -193,6 +193,7 @@ public abstract class iHRDNetServerBase : iHRDNetHandler
 			if ((DateTime.Now - pair.Value).TotalSeconds >= timeoutDeregDuration)       // De-register if not returned after 30 seconds
 			{
 				PlayerTimeout(pair.Key);
+				rvlist.Add(pair.Key);
 			}
 		}
 

@@ -108,6 +108,11 @@ public class Client
     [Fact]
     public void J24_LoginScreenRestoresTheNicknameAndLogsIn()
     {
+        // A lobby port without a lobby IP keeps the saved lobby address.
+        World.Start("client", "-lobbyport", "1234");
+        var saved = Find<HRDLobbyClientData>();
+        Assert.Equal(("127.0.0.1", (short)8080), (saved.LobbyIP, saved.LobbyPort));
+
         var lobby = Start(new HRDGameSettings { Nickname = "Rook" });
         var login = Find<HRDLoginPanel>();
         Assert.Equal("Rook", login.tbNickname.text);
@@ -172,6 +177,7 @@ public class Client
         lobby.Until(() => Find<HRDWarRoom>() != null && lobby.Devices.Count > 0);
 
         Assert.Equal(("Rook", SystemInfo.operatingSystem), (lobby.Devices[0].Nickname, lobby.Devices[0].OS));
+        Assert.Equal(HRDNetStatus.Connected, HRDNetManager.Instance.Handler.Status);
         lobby.Until(() => Find<HRDLoginPanel>() == null);
         Assert.Empty(EngineLoop.Exceptions);
     }

@@ -97,6 +97,11 @@ public class Match
         World.StepUntil(() => bravo.Events.Any(e => e.EventName == "Hello") && bravo.Nicknames.Count > 0
             && bravo.Received.Any(m => m.GetSpawnID() == (byte)HRDSpawnID.WeaponLevelUp));
         Assert.Equal("alpha", bravo.Nicknames[0].Nickname);
+
+        // Two of the server's events in one sync tick: the newer one goes out.
+        Manager.BroadcastEvent("FreeRoamMusic");
+        Manager.BroadcastEvent("NextWave", "5", "Wave 2");
+        World.StepUntil(() => bravo.Received.Any(m => m is EventBroadcastData e && e.Arguments == "5;Wave 2;"));
         var pickup = (SimpleSyncEntityData)bravo.Received.First(m => m.GetSpawnID() == (byte)HRDSpawnID.WeaponLevelUp);
         Assert.Equal(new Vector3(2f, 0f, 3f), pickup.Position);
         Assert.Empty(EngineLoop.Exceptions);
@@ -259,6 +264,12 @@ public class Match
         server.Send(false, State(Other, Other, HRDSpawnID.Player_Rifle, 22, 8f, 4f));
         server.Until(() => Vector3.Distance(Sync(Other).position, new Vector3(8f, 0f, 4f)) < 0.05f);
 
+        // A killed object is unregistered at once and destroyed later.
+        var other = Sync(Other).gameObject;
+        server.Send(false, new KillSyncData { ID = Other, OwnerID = Other, Context = 22 });
+        server.Until(() => Manager.GetSyncObject(Other) == null);
+        Assert.True(other != null);
+
         // The left axis moves this player, whose state goes to the server; nobody else's does.
         World.Stick("LeftStick", new Vector2(1f, 0f));
         server.Until(() => server.Received.Any(m => m.GetID() == Me && ((EntitySyncData)m).PositionAndRotation.x > 4f));
@@ -300,6 +311,16 @@ public class Match
         Assert.StartsWith("Going back to lobby in...", overlay.CountDownText.text);
         World.StepUntil(() => EngineLoop.ActiveSceneName == HostScenes.ReturnWarRoom, 30f, 0.25f);
         Assert.Equal(match, HRDGameUtils.Settings.LastMatchID);
+    }
+
+    [Fact]
+    public void J12_SentAwayByTheServerTheClientGoesBackToTheLobby()
+    {
+        World.Reset();
+        var server = StartClient(Guid.NewGuid());
+        server.Conn.Send(DisconnectCommand.Flag, new DisconnectCommand { Reason = (byte)DisconnectReason.Timeout });
+        World.StepUntil(() => EngineLoop.ActiveSceneName == HostScenes.ReturnWarRoom, 30f, 0.25f);
+        Assert.Empty(EngineLoop.Exceptions);
     }
 
     [Fact]
