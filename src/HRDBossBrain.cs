@@ -406,7 +406,7 @@ public class HRDBossBrain : HRDEntityBrain {
                     Quaternion rot = Quaternion.AngleAxis(spin, Vector3.up);
                     energyballShooter.transform.Rotate(Vector3.up, spin);
                     SetAiming((rot) * Vector3.forward);
-                    degreesSpun += Quaternion.Angle(previousRotation, energyballShooter.transform.rotation);
+                    degreesSpun += Mathf.Abs(spin);
                     yield return null;
                 }
                 // The firing coroutine loops forever, so it must be stopped explicitly when the
@@ -659,7 +659,7 @@ public class HRDBossBrain : HRDEntityBrain {
             emitter.Invoke("StopAttack", instruction.laserDuration + instruction.warningDuration);
 
             emitterIndex++;
-            if (emitterIndex >= emitters.Length - 1)
+            if (emitterIndex >= emitters.Length)
             {
                 emitterIndex = 0;
             }
@@ -708,7 +708,7 @@ public class HRDBossBrain : HRDEntityBrain {
     private int GetNewLaserEmitterIndex()
     {
         laserEmitterIndex++;
-        if (laserEmitterIndex >= laserEmitters.Length - 1)
+        if (laserEmitterIndex >= laserEmitters.Length)
         {
             laserEmitterIndex = 0;
         }
@@ -735,7 +735,7 @@ public class HRDBossBrain : HRDEntityBrain {
         HRDMissileController missile = missileObj.GetComponent<HRDMissileController>();
         // FromToRotation rotates the current forward onto the direction vector, so the missile
         // faces the target before it is pushed out by the spawn distance.
-        missile.transform.rotation = Quaternion.FromToRotation(missile.transform.forward, direction);
+        missile.transform.rotation = Quaternion.FromToRotation(missile.transform.forward, direction) * missile.transform.rotation;
         missile.transform.Translate(Vector3.forward * instruction.missileSpawnDistance);
         // The instruction's damage and homing settings are applied to this missile only.
         missile.damage = instruction.missileDamage;
@@ -841,7 +841,7 @@ public class HRDBossBrain : HRDEntityBrain {
     private int GetNewMissileReticleIndex()
     {
         missileReticleIndex++;
-        if (missileReticleIndex >= missileReticles.Length - 1)
+        if (missileReticleIndex >= missileReticles.Length)
         {
             missileReticleIndex = 0;
         }
@@ -876,6 +876,7 @@ public class HRDBossBrain : HRDEntityBrain {
         // The reticle is parented to the boss so it orbits at the given distance while the boss
         // spins.
         BulletReticleController reticle = bulletReticles[GetNewBulletReticleIndex()];
+        Transform reticleHolder = reticle.transform.parent;
         reticle.transform.position = transform.position + bossGroundedAttackHeightOffset;
         reticle.transform.rotation = transform.rotation;
         reticle.transform.Translate(Vector3.forward * instruction.distance);
@@ -893,9 +894,8 @@ public class HRDBossBrain : HRDEntityBrain {
             yield return null;
         }
         reticle.StopAttack();
-        // Unparenting leaves the reticle outside the boss hierarchy. It is not returned to its
-        // pool holder here.
-        reticle.transform.parent = null;
+        // The reticle goes back under its pool holder, where OnDestroy looks for it.
+        reticle.transform.parent = reticleHolder;
     }
 
     #endregion
@@ -953,7 +953,7 @@ public class HRDBossBrain : HRDEntityBrain {
     private int GetNewBulletReticleIndex()
     {
         bulletReticleIndex++;
-        if (bulletReticleIndex >= bulletReticles.Length - 1)
+        if (bulletReticleIndex >= bulletReticles.Length)
         {
             bulletReticleIndex = 0;
         }
@@ -974,8 +974,7 @@ public class HRDBossBrain : HRDEntityBrain {
 
     /// <summary>
     /// Each holder is found through the first pooled object's parent. This needs every pool to be
-    /// non-empty and the pooled objects to still sit under their holders. A bullet reticle left
-    /// unparented by BulletSpin would point this at null.
+    /// non-empty and the pooled objects to still sit under their holders.
     /// </summary>
     private void OnDestroy()
     {

@@ -319,6 +319,42 @@ public class Enemies
     }
 
     [Fact]
+    public void BossGhostAimsAtItsTargetsUsesItsWholePoolAndTakesItAlong()
+    {
+        EnemyWorld.StartClient();
+        var o = new Vector3(20f, 0f, 20f);
+        var boss = Object.Instantiate(HostScenes.BossPrefab(false), o, Quaternion.Euler(0f, 90f, 0f)).GetComponent<HRDBossBrain>();
+        boss.bulletReticleCount = 2;
+        HRDAttackStructure[] p = boss.PrimaryAttack, s = boss.SecondaryAttack;
+        boss.PrimaryAttack = new[] { p[1] };
+        boss.SecondaryAttack = new[] { p[3], s[4], s[3] };
+        Transform a = new GameObject("A").transform, b = new GameObject("B").transform;
+        a.position = o + new Vector3(0f, 0f, -6f);
+        b.position = o + new Vector3(6f, 0f, 0f);
+        World.Step();
+        Action<StateType, Transform[]> attack = (pattern, targets) =>
+        {
+            boss.ChangeState(StateType.Navigate);
+            boss.Remember(ObjectiveTag.InProximity.ToString(), targets);
+            Assert.True(boss.RequestChangeState(pattern));
+        };
+
+        // A semi-tracker opens a pattern on fewer targets than the last; the hot potato leaves
+        // facing its target; bullet rain and spin take both reticles, and both go with the boss.
+        attack(StateType.AttackPrimary, new[] { a, b });
+        attack(StateType.AttackPrimary, new[] { a });
+        attack(StateType.AttackSecondary, new[] { a });
+        var missile = Object.FindObjectsOfType<HRDMissileController>().Single(m => m.name.StartsWith("Missile"));
+        Assert.True(Vector3.Dot(missile.transform.forward, Vector3.back) > 0.99f);
+        World.Step(80, 0.1f);
+        Assert.All(Object.FindObjectsOfType<BulletReticleController>(), r => Assert.True(Vector3.Distance(r.transform.position, o) > 1f));
+        Object.Destroy(boss.gameObject);
+        World.Step(2);
+        Assert.Empty(Object.FindObjectsOfType<BulletReticleController>());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void J17_GhostsMirrorTheServersStates()
     {
         var server = EnemyWorld.StartClient();

@@ -22,5 +22,6 @@ namespace UnityEngine
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
+        public static float Abs(float f) { return Math.Abs(f); }
     }
 }
