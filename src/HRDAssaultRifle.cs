@@ -183,10 +183,11 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
               Vector3 forward = brain.GetAiming();
               if (forward != Vector3.zero)
               {
-                // Assumes a gunLine was found in Start; otherwise this throws.
-                Vector3 start = gunLine.transform.position;
+                // Without a gunLine the shot still hits; only the tracer is left out.
+                Vector3 start = gunLine != null ? gunLine.transform.position : transform.position;
 
-                gunLine.SetPosition(0, start);
+                if (gunLine != null)
+                  gunLine.SetPosition(0, start);
                 // Ray starts 1.3 units above the pivot.
                 Vector3 origin = this.transform.position + new Vector3(0, 1.3f);
                 forward.Normalize();
@@ -242,16 +243,20 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
                       alien.Health = (short)Mathf.Max(0, newHealth);
                     }
                   }
-                  gunLine.SetPosition(1, start + forward * reducer );
+                  if (gunLine != null)
+                    gunLine.SetPosition(1, start + forward * reducer );
                 }
                 else
                 {
                   // On a miss the inverted mask is cast so the tracer stops at the first other
                   // object instead of always showing full range.
                   HRDGameUtils.RayCastLine<HRDSyncData>(origin, forward, ~ComputedMask, 1, ref reducer);
-                  gunLine.SetPosition(1, start + forward * reducer);
+                  if (gunLine != null)
+                    gunLine.SetPosition(1, start + forward * reducer);
                 } 
               }
+              // The firing frame counts toward the next shot too.
+              _shoottime -= Time.deltaTime;
             } else
             {
                 _shoottime -= Time.deltaTime;

@@ -428,6 +428,8 @@ public class HRDShotgun : MonoBehaviour, iHRDWeapon {
 
 
 
+                // The firing frame counts toward the next shot too.
+                _shoottime -= Time.deltaTime;
             } else {
                 _shoottime -= Time.deltaTime;
             }

@@ -219,6 +219,8 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
                 }
 
 
+                // The firing frame counts toward the next shot too.
+                _shoottime -= Time.deltaTime;
             } else {
                 _shoottime -= Time.deltaTime;
             }

@@ -5,7 +5,7 @@ using Xunit;
 /// <summary>The player weapons' rules on a match client whose player is agent 1: damage zones, levels, cone, piercing.</summary>
 public class Weapons
 {
-    static GameObject Shooter<T>(float yaw) where T : MonoBehaviour
+    static GameObject Shooter<T>(float yaw, bool line = true) where T : MonoBehaviour
     {
         var go = new GameObject("Shooter");
         go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
@@ -13,7 +13,7 @@ public class Weapons
         var fx = new GameObject("weapon_fx");
         fx.transform.SetParent(go.transform);
         fx.transform.localPosition = new Vector3(0f, 1.3f, 0f);
-        fx.AddComponent<LineRenderer>();
+        if (line) fx.AddComponent<LineRenderer>();
         fx.AddComponent<ParticleSystem>();
         fx.AddComponent<AudioSource>();
         go.AddComponent<T>();
@@ -50,6 +50,32 @@ public class Weapons
         gun.StartAttack();
         peer.StepUntil(() => peer.Damage().Count >= 3);
         Assert.Equal(new[] { (11UL, 110), (12UL, 110), (13UL, 55) }, peer.Damage().Select(d => (d.Key, d.Value)));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void RifleFiresEachFrameWhenItsRateIsAboveTheFrameRateAndHitsWithoutATracer()
+    {
+        var peer = MatchPeer.Client(1);
+        HRDAssaultRifle gun = null, bare = null;
+        EngineLoop.Build(() =>
+        {
+            new GameObject("Sound").AddComponent<HRDSoundManager>();
+            gun = Shooter<HRDAssaultRifle>(0f).GetComponent<HRDAssaultRifle>();
+            bare = Shooter<HRDAssaultRifle>(180f, false).GetComponent<HRDAssaultRifle>();
+            MatchPeer.Npc(31, new Vector3(0, 0, 5));
+            MatchPeer.Npc(32, new Vector3(0, 0, -5));
+        });
+        World.Step();
+
+        // 60 shots a second at 50 frames a second: a shot of 1 each frame.
+        gun.StartAttack();
+        bare.StartAttack();
+        World.Step(10, 0.02f);
+        gun.StopAttack();
+        bare.StopAttack();
+        peer.StepUntil(() => peer.Damage().Values.Sum() >= 20);
+        Assert.Equal(new[] { (31UL, 10), (32UL, 10) }, peer.Damage().Select(d => (d.Key, d.Value)));
         Assert.Empty(EngineLoop.Exceptions);
     }
 
