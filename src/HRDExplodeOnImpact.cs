@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Mine that, on touching a target layer, damages the local player if in Range; StartAttack only
-/// schedules self-destruct once it has fired.
+/// Mine that, on touching a target layer, damages the local player if in Range; StartAttack
+/// schedules self-destruct while it has not fired.
 /// </summary>
 public class HRDExplodeOnImpact : MonoBehaviour, iHRDWeapon
 {
@@ -34,7 +34,7 @@ public class HRDExplodeOnImpact : MonoBehaviour, iHRDWeapon
 	}
 
   public void StartAttack() {
-    if (attack)
+    if (!attack)
       Destroy(this.gameObject, SelfDestructTime);
   }
 
@@ -77,8 +77,8 @@ public class HRDExplodeOnImpact : MonoBehaviour, iHRDWeapon
           {
             float dist = Vector3.Distance(globalPos, entity.transform.position);
 
-            // Damage grows with distance: at Range 5 and Damage 10 a hit at 2 units deals 4.
-            short currentDamage = (short)((Damage / Range) * dist);
+            // Damage falls with distance: at Range 5 and Damage 10 a hit at 2 units deals 6.
+            short currentDamage = (short)((Damage / Range) * Mathf.Max(0f, Range - dist));
             short newHealth = (short)(entity.Health - currentDamage);
             entity.Health = (short)Mathf.Max(0, newHealth);
             break;

@@ -189,6 +189,19 @@ public class Enemies
         Assert.Empty(EngineLoop.Exceptions);
     }
 
+    [Fact]
+    public void MineHurtsMostAtItsCentreAndOneStartedButNeverTouchedGoes()
+    {
+        var server = EnemyWorld.StartClient();
+        var player = Manager.GetSyncObject(EnemyWorld.Me).GetComponent<HRDEntityData>();
+        var mines = Object.FindObjectsOfType<HRDExplodeOnImpact>().OrderBy(m => m.transform.position.x).ToArray();
+        mines[1].StartAttack();
+        player.transform.position = mines[0].transform.position;
+        server.Play(6f);
+        Assert.Equal(70, player.Health);
+        Assert.True(mines[0] != null && mines[1] == null);
+    }
+
     static bool Attacking(HRDBossBrain boss)
     {
         return boss.CurrentState == StateType.AttackPrimary || boss.CurrentState == StateType.AttackSecondary || boss.CurrentState == StateType.AttackTertiary;
