@@ -22,6 +22,7 @@ public class HRDSpawnGun : MonoBehaviour, iHRDWeapon {
     int _tospawn;
     HRDSpawnID _bullet; 
     bool _stillattacking;
+    bool _stopafterround;
 
     public float AttackRange {
         get {
@@ -46,9 +47,10 @@ public class HRDSpawnGun : MonoBehaviour, iHRDWeapon {
     public void StartAttack() {
 
         _attacking = true;
+        _stopafterround = false;
 
-        // While a round is in progress, a new StartAttack does not restart it, and StopAttack is
-        // ignored.
+        // While a round is in progress, a new StartAttack does not restart it, and StopAttack
+        // waits for the round to end.
         if (!_stillattacking) {
 
             _tospawn = SpawnsPerRound;
@@ -74,6 +76,8 @@ public class HRDSpawnGun : MonoBehaviour, iHRDWeapon {
 
         if (!_stillattacking) {
             _attacking = false;
+        } else {
+            _stopafterround = true;
         }
         
     }
@@ -99,10 +103,14 @@ public class HRDSpawnGun : MonoBehaviour, iHRDWeapon {
                 
 
 
-                // _nextround is never refilled, so after the first expiry each new round starts
-                // immediately.
+                // A round ends RoundsInterval after its last spawn; a stop asked for during it
+                // applies then.
                 if (_nextround > 0f) {
                     _nextround -= Time.deltaTime;
+                } else if (_stopafterround) {
+
+                    _stillattacking = false;
+                    _attacking = false;
                 } else {
 
                     _stillattacking = false;
@@ -125,6 +133,7 @@ public class HRDSpawnGun : MonoBehaviour, iHRDWeapon {
                     
                     _nextspawn = Interval;
                     _tospawn--;
+                    _nextround = RoundsInterval;
 
 
 

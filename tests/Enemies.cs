@@ -202,6 +202,25 @@ public class Enemies
         Assert.True(mines[0] != null && mines[1] == null);
     }
 
+    [Fact]
+    public void SpawnGunStoppedDuringARoundStopsWhenTheRoundEnds()
+    {
+        EnemyWorld.BareServer();
+        HRDSpawnGun gun = null;
+        EngineLoop.Build(() =>
+        {
+            gun = new GameObject("Gun").AddComponent<HRDSpawnGun>();
+            gun.SpawnIDs = new[] { HRDSpawnID.Enemy_Turret };
+            gun.SpawnsPerRound = 2;
+        });
+        gun.StartAttack();
+        World.Step(24, 0.1f);
+        Assert.Single(Object.FindObjectsOfType<HRDTurretBrain>());
+        gun.StopAttack();
+        World.Step(60, 0.1f);
+        Assert.Equal(2, Object.FindObjectsOfType<HRDTurretBrain>().Length);
+    }
+
     static bool Attacking(HRDBossBrain boss)
     {
         return boss.CurrentState == StateType.AttackPrimary || boss.CurrentState == StateType.AttackSecondary || boss.CurrentState == StateType.AttackTertiary;
