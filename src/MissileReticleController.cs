@@ -29,14 +29,14 @@ public class MissileReticleController : MonoBehaviour
     {
         if (isAttacking)
         {
-            // While armed, the check repeats every frame until something in the mask overlaps the
-            // sphere; damage is then dealt once and the attack ends.
+            // Once armed, the missile lands: whatever in the mask overlaps the sphere then takes
+            // damage once, and the attack ends whether or not anything was hit.
             bool hitAnyOne = DetectHit(mask) > 0;
             if (hitAnyOne)
             {
                 DealDamage();
-                StopAttack();
             }
+            StopAttack();
         }
     }
 

@@ -351,6 +351,22 @@ public class Enemies
     }
 
     [Fact]
+    public void MissileLandingWhereNobodyStandsEndsItsStrike()
+    {
+        EnemyWorld.BareServer();
+        MissileReticleController reticle = null;
+        GameObject missile = null;
+        EngineLoop.Build(() =>
+        {
+            reticle = Object.Instantiate(HostScenes.MissileReticlePrefab()).GetComponent<MissileReticleController>();
+            missile = new GameObject("Missile", typeof(HRDMissileController));
+        });
+        reticle.PrepareAndStartAttack(2f, 0.5f, new HRDAttackStructure { Prefab = missile });
+        World.Step(10, 0.1f);
+        Assert.False(reticle.isAttacking);
+    }
+
+    [Fact]
     public void J17_GhostsMirrorTheServersStates()
     {
         var server = EnemyWorld.StartClient();
