@@ -393,7 +393,7 @@ public class HRDGameUtils : SimpleSingleton<HRDGameUtils>
             return new T[] { };
         }
 
-        rayDistance = hits[0].distance;
+        rayDistance = hits.Take(cnt).Min(x => x.distance);
 
         IOrderedEnumerable<RaycastHit> res = hits.Where(x => x.collider != null).OrderBy(x => x.distance);
         // Results are sorted by distance, but entries can be null where a hit collider lacks T.

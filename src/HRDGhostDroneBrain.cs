@@ -83,11 +83,11 @@ public class HRDGhostDroneBrain : HRDEntityBrain
 	{
 		if (CurrentState == StateType.Navigate || CurrentState == StateType.AttackPrimary || CurrentState == StateType.Engaged) {
 			Vector3 currentposition = transform.position;
-			// Speed is distance moved since last frame, divided by SprintSpeed twice: with
-			// SprintSpeed 2 and a 0.4 step, nav_speed is 0.1.
+			// Speed is distance moved since last frame, divided by SprintSpeed: with
+			// SprintSpeed 2 and a 0.4 step, nav_speed is 0.2.
 			Vector3 delta = prevPosition - currentposition;
 			float currentSpeed = (delta).magnitude / SprintSpeed;
-			animCtrl.SetFloat ("nav_speed", currentSpeed / SprintSpeed);
+			animCtrl.SetFloat ("nav_speed", currentSpeed);
 			prevPosition = currentposition;
 		}
 	}

@@ -123,9 +123,8 @@ public class HRDGhostTurretBrain : HRDEntityBrain
 	{
 		Gizmos.DrawWireSphere (transform.position, SenseRadius);
 
-		if (Weapons != null) {
-			// Draws the first weapon's range next to the sense radius; needs at least one weapon
-			// when the array is set.
+		if (Weapons != null && Weapons.Length > 0) {
+			// Draws the first weapon's range next to the sense radius.
 			Gizmos.DrawWireSphere (transform.position, Weapons [0].AttackRange);
 		}
 	}

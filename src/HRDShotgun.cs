@@ -364,11 +364,11 @@ public class HRDShotgun : MonoBehaviour, iHRDWeapon {
 
                                     var distance = raycasthit.distance;
 
-                                    // A distance exactly equal to the zone 1 edge fails both
-                                    // strict tests and falls to zone 3 damage.
+                                    // A distance exactly equal to the zone 1 edge takes zone 2
+                                    // damage.
                                     if (distance < computedzone1) {
                                         damage = ComputedZone1Damage;
-                                    } else if (distance > computedzone1 && distance < computedzone2) {
+                                    } else if (distance >= computedzone1 && distance < computedzone2) {
                                         damage = ComputedZone2Damage;
                                     } else {
                                         damage = ComputedZone3Damage;

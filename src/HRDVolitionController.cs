@@ -70,8 +70,9 @@ public class HRDVolitionController : MonoBehaviour {
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.LogException(e);
             }
             yield return new WaitForSeconds(interval);
         }
