@@ -189,6 +189,38 @@ public class Enemies
         Assert.Empty(EngineLoop.Exceptions);
     }
 
+    [Fact]
+    public void MineHurtsMostAtItsCentreAndOneStartedButNeverTouchedGoes()
+    {
+        var server = EnemyWorld.StartClient();
+        var player = Manager.GetSyncObject(EnemyWorld.Me).GetComponent<HRDEntityData>();
+        var mines = Object.FindObjectsOfType<HRDExplodeOnImpact>().OrderBy(m => m.transform.position.x).ToArray();
+        mines[1].StartAttack();
+        player.transform.position = mines[0].transform.position;
+        server.Play(6f);
+        Assert.Equal(70, player.Health);
+        Assert.True(mines[0] != null && mines[1] == null);
+    }
+
+    [Fact]
+    public void SpawnGunStoppedDuringARoundStopsWhenTheRoundEnds()
+    {
+        EnemyWorld.BareServer();
+        HRDSpawnGun gun = null;
+        EngineLoop.Build(() =>
+        {
+            gun = new GameObject("Gun").AddComponent<HRDSpawnGun>();
+            gun.SpawnIDs = new[] { HRDSpawnID.Enemy_Turret };
+            gun.SpawnsPerRound = 2;
+        });
+        gun.StartAttack();
+        World.Step(24, 0.1f);
+        Assert.Single(Object.FindObjectsOfType<HRDTurretBrain>());
+        gun.StopAttack();
+        World.Step(60, 0.1f);
+        Assert.Equal(2, Object.FindObjectsOfType<HRDTurretBrain>().Length);
+    }
+
     static bool Attacking(HRDBossBrain boss)
     {
         return boss.CurrentState == StateType.AttackPrimary || boss.CurrentState == StateType.AttackSecondary || boss.CurrentState == StateType.AttackTertiary;
@@ -352,6 +384,22 @@ public class Enemies
         World.Step(2);
         Assert.Empty(Object.FindObjectsOfType<BulletReticleController>());
         Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void MissileLandingWhereNobodyStandsEndsItsStrike()
+    {
+        EnemyWorld.BareServer();
+        MissileReticleController reticle = null;
+        GameObject missile = null;
+        EngineLoop.Build(() =>
+        {
+            reticle = Object.Instantiate(HostScenes.MissileReticlePrefab()).GetComponent<MissileReticleController>();
+            missile = new GameObject("Missile", typeof(HRDMissileController));
+        });
+        reticle.PrepareAndStartAttack(2f, 0.5f, new HRDAttackStructure { Prefab = missile });
+        World.Step(10, 0.1f);
+        Assert.False(reticle.isAttacking);
     }
 
     [Fact]
