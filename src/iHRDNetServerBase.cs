@@ -71,18 +71,7 @@ public abstract class iHRDNetServerBase : iHRDNetHandler
 	/// </summary>
 	public int NumberOfTimeouts
 	{
-		get
-		{
-			int count = 0;
-			foreach (ulong playerID in _timeouts.Keys)
-			{
-				if (_connectionMap.ContainsKey(playerID))
-				{
-					count++;
-				}
-			}
-			return count;
-		}
+		get { return _timeouts.Count; }
 	}
 
 	public override bool Ping()
