@@ -18,7 +18,7 @@ public class HRDNicknameDisplay:MonoBehaviour
         {
             NicknameQuery query = new NicknameQuery();
             query.ID = Data.ID;
-            Singleton<HRDNetManager>.Instance.SendDirectMessage(64, query);
+            Singleton<HRDNetManager>.Instance.SendDirectMessage(NicknameQuery.Flag, query);
         }
     }
 
