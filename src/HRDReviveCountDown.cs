@@ -28,8 +28,7 @@ public class HRDReviveCountDown : MonoBehaviour
 		// Only a numeric string counts; other values are ignored.
 		if (int.TryParse(args[0] as string, out int result))
 		{
-			HRDGameState hRDGameState = (HRDGameState)result;
-			if (hRDGameState != 0)
+			if ((HRDGameState)result != HRDGameState.Ingame)
 			{
 				// Latches; nothing shown clears it, so later countdowns stay hidden.
 				gameover = true;
