@@ -69,9 +69,8 @@ public class HRDGameOverScreen:MonoBehaviour
         // with the previous submessage.
         if (int.TryParse(args[0] as string, out state))
         {
-            HRDGameState _state = (HRDGameState)state;
             string msg = string.Empty;
-            switch (_state)
+            switch ((HRDGameState)state)
             {
                 case HRDGameState.GameOverByDeath:
                     msg = "Sad...all your team mates are dead, too.";

@@ -45,10 +45,9 @@ public class HRDUIConnectingToServer:MonoBehaviour
         int state;
         if(int.TryParse(args[0] as string, out state))
         {
-            HRDGameState _state = (HRDGameState)state;
             // Any state other than Ingame counts as the game being over, and the overlay stays
             // hidden from then on.
-            if (_state != HRDGameState.Ingame)
+            if ((HRDGameState)state != HRDGameState.Ingame)
             {
                 gameover = true;
             }
