@@ -96,7 +96,7 @@ public class HRDUIManagers : SimpleSingleton<HRDUIManagers> {
 		GameObject prefab = Load(ui);
 		if (prefab != null)
 		{
-			GameObject go = (GameObject)Instantiate(prefab);
+			GameObject go = Instantiate(prefab);
 			go.transform.SetParent(SceneCanvas.transform, false);
 			obj = go;
 
@@ -128,7 +128,7 @@ public class HRDUIManagers : SimpleSingleton<HRDUIManagers> {
 			{
 				Close(CurrentUIObject,fadeTime);
 			}
-			GameObject go = (GameObject)Instantiate(prefab);
+			GameObject go = Instantiate(prefab);
 			go.transform.SetParent(SceneCanvas.transform, false);
 			obj = go;
 			

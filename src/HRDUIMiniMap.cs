@@ -54,7 +54,7 @@ public class HRDUIMiniMap : MonoBehaviour
         _loadedNodes = new Image[PreloadedNodes];
         for (int i = 0; i < PreloadedNodes; i++)
         {
-            GameObject node = (GameObject)GameObject.Instantiate(Prefab, transform);
+            GameObject node = GameObject.Instantiate(Prefab, transform);
             node.SetActive(false);
             _loadedNodes[i] = node.GetComponent<Image>();
 
