@@ -69,16 +69,16 @@ public class HRDPlayerBar : MonoBehaviour {
 
     void OnPlayerHealthChange(object sender, params object[] args)
     {
-        object param1 = args[0];
+        object player = args[0];
         // The player may arrive either as the brain component or as its GameObject.
-        if(param1 is HRDEntityBrain)
+        if(player is HRDEntityBrain)
         {
-            Player = param1 as HRDEntityBrain;
+            Player = player as HRDEntityBrain;
 
         }
-        else if(param1 is GameObject)
+        else if(player is GameObject)
         {
-            Player = (param1 as GameObject).GetComponent<HRDEntityBrain>();
+            Player = (player as GameObject).GetComponent<HRDEntityBrain>();
         }
     }
 }

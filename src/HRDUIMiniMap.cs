@@ -198,15 +198,15 @@ public class HRDUIMiniMap : MonoBehaviour
 
     void OnSetPlayer(object sender, params object[] args)
     {
-        object param1 = args[0];
-        if (param1 is HRDEntityBrain)
+        object player = args[0];
+        if (player is HRDEntityBrain)
         {
-            _player = (param1 as HRDEntityBrain).GetComponent<Transform>();
+            _player = (player as HRDEntityBrain).GetComponent<Transform>();
 
         }
-        else if (param1 is GameObject)
+        else if (player is GameObject)
         {
-            _player = (param1 as GameObject).GetComponent<Transform>();
+            _player = (player as GameObject).GetComponent<Transform>();
         }
     }
 
