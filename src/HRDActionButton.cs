@@ -4,17 +4,17 @@ using UnityEngine.UI;
 
 public class HRDActionButton : UnityEngine.EventSystems.UIBehaviour
 {
-	private VirtualButton butt;
-	private Button uibutt;
+	private VirtualButton virtualButton;
+	private Button uiButton;
 
 
 	protected override void Start()
 	{
-		butt = GetComponent<VirtualButton>();
-		butt.Disabled = true;
+		virtualButton = GetComponent<VirtualButton>();
+		virtualButton.Disabled = true;
 
-		uibutt = GetComponent<Button>();
-		uibutt.interactable = false;
+		uiButton = GetComponent<Button>();
+		uiButton.interactable = false;
 
 		if (Input.mousePresent)
 		{
@@ -35,8 +35,8 @@ public class HRDActionButton : UnityEngine.EventSystems.UIBehaviour
 
 	void OnInteractableEngage(object sender, params object[] args)
 	{
-		butt.Disabled = !(bool) args[0];
-		uibutt.interactable = !butt.Disabled;
+		virtualButton.Disabled = !(bool) args[0];
+		uiButton.interactable = !virtualButton.Disabled;
 	}
 
 	// Update is called once per frame
