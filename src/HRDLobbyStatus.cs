@@ -27,9 +27,7 @@ public class HRDLobbyStatus:MonoBehaviour
         // With no game servers, only the header and the player count are shown.
         if (_lobby._gameServers.Count > 0)
         {
-            Dictionary<string, HRDNetConnectionNode>.ValueCollection servers = _lobby._gameServers.Values;
-
-            foreach (HRDNetConnectionNode node in servers)
+            foreach (HRDNetConnectionNode node in _lobby._gameServers.Values)
             {
                 info += GetActionServerStats(node);
                 info += "\n";
