@@ -296,7 +296,7 @@ public class HRDMinionShooterBrain : HRDEntityBrain
 			}
 			KillSyncData data = new KillSyncData ();
 			data.ID = id;
-			data.Context = 26;
+			data.Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim);
 			Singleton<HRDNetManager>.Instance.SendCompactMessage (data);
 			// The kill message goes out at once; the object is destroyed two seconds later.
 			GameObject.Destroy (Machine.gameObject, 2);

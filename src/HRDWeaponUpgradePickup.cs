@@ -52,7 +52,7 @@ public class HRDWeaponUpgradePickup : HRDPickup
 
                 KillSyncData msg = new KillSyncData();
                 msg.ID = ID;
-                msg.Context = 26;
+                msg.Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim);
                 Singleton<HRDNetManager>.Instance.SendCompactMessage(msg);
 
                 Singleton<HRDNetManager>.Instance.UnregisterObject(ID);
