@@ -63,7 +63,7 @@ public class HRDGhostMinionBrain : HRDEntityBrain
 					if (Weapons.Length == 1) {
 						Weapons [0].StartAttack ();
 						
-						animCtrl.SetInteger ("state", (int)2 /* Switch weapon to primary */);
+						animCtrl.SetInteger ("state", (int)StateType.AttackPrimary /* Switch weapon to primary */);
 					} else {
 						// With several weapons all are stopped first so only the one matching the
 						// attack state fires; Secondary and Tertiary need at least two and three

@@ -48,7 +48,7 @@ public class HRDGhostTurretBrain : HRDEntityBrain
 
 		if (state == StateType.AttackPrimary) {
 			// Animator state is written only while the head is active.
-			if(turretHead.activeInHierarchy){animCtrl.SetInteger ("state", (int)2 /* Switch weapon to primary */);}
+			if(turretHead.activeInHierarchy){animCtrl.SetInteger ("state", (int)StateType.AttackPrimary /* Switch weapon to primary */);}
 			if (Weapons != null) {
 				foreach (iHRDWeapon weapon in Weapons) {
 					weapon.StartAttack ();

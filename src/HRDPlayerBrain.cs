@@ -190,7 +190,7 @@ public class HRDPlayerBrain : HRDEntityBrain
 
 		public override bool OnStateEnter (iHRDState prevState, params object[] args)
 		{
-			Machine.animCtrl.SetInteger ("state", 2);
+			Machine.animCtrl.SetInteger ("state", (int)StateType.AttackPrimary);
 			Machine.Weapon.StartAttack ();
 			return true;
 		}
@@ -218,7 +218,7 @@ public class HRDPlayerBrain : HRDEntityBrain
 
 		public override bool OnStateEnter (iHRDState prevState, params object[] args)
 		{
-			Machine.animCtrl.SetInteger ("state", 3);
+			Machine.animCtrl.SetInteger ("state", (int)StateType.Interact);
 			return true;
 		}
 
@@ -244,7 +244,7 @@ public class HRDPlayerBrain : HRDEntityBrain
 
 		public override bool OnStateEnter (iHRDState prevState, params object[] args)
 		{
-			Machine.animCtrl.SetInteger ("state", 4);
+			Machine.animCtrl.SetInteger ("state", (int)StateType.Dead);
 			// While dead the player becomes a revive target and cannot be hit; OnStateExit undoes
 			// both.
 			Machine.ForRevive.ItemState = InteractState.Enabled;
@@ -280,7 +280,7 @@ public class HRDPlayerBrain : HRDEntityBrain
 			// Sends a zero countdown so respawn displays clear.
 			Core.BroadcastEvent ("OnRespawnCountDown", this, 0f);
 			Machine.data.ResetData ();
-			Machine.animCtrl.SetInteger ("state", 1);
+			Machine.animCtrl.SetInteger ("state", (int)StateType.Navigate);
 			Machine._hitCollider.enabled = true;
 			return true;
 		}
