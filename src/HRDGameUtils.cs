@@ -440,7 +440,7 @@ public class HRDGameUtils : SimpleSingleton<HRDGameUtils>
         int cnt = 0;
         // At most 30 colliders are considered; any beyond that are silently not returned.
         Collider[] cols = new Collider[30];
-        List<Collider> cols2 = new List<Collider>(30);
+        List<Collider> colsInCone = new List<Collider>(30);
         List<T> comps = new List<T>(30);
         
         // Normalised so the capsule length equals range.
@@ -477,12 +477,12 @@ public class HRDGameUtils : SimpleSingleton<HRDGameUtils>
             // Height is ignored here; vertical reach is limited only by the capsule radius.
             if (currentdot >= dotLimit)
             {
-                cols2.Add(cols[i]);
+                colsInCone.Add(cols[i]);
             }
         }
 
         // Finally return the enemies or any other components
-        foreach (Collider item in cols2)
+        foreach (Collider item in colsInCone)
         {
             T npc = item.gameObject.GetComponent<T>();
             if (npc != null)
