@@ -101,7 +101,7 @@ public class HRDPlayerController : MonoBehaviour, IInteractableUser {
 	}
 
 	/// <summary>
-	/// args[0] must be a numeric string of an HRDGameState value; any non-Free state stops player
+	/// args[0] must be a numeric string of an HRDGameState value; any state but Ingame stops player
 	/// control for good, since gameover is never cleared.
 	/// </summary>
 	void ChangeGameState(object sender, params object [] args)
