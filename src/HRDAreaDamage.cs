@@ -74,7 +74,7 @@ public class HRDAreaDamage : MonoBehaviour, iHRDWeapon
           Attacker = attacker,
           OwnerID = 0,
           Damage = (short)(MaximumDamage * normalizedRange),
-          DamageContext = 5
+          DamageContext = (int)DamageType.AreaDamage
         };
         hurt.Context = (byte)(SyncContext.ServerSim| SyncContext.ClientSim);
         Singleton<HRDNetManager>.Instance.SendCompactMessage(hurt);

@@ -222,7 +222,7 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
                         ID = hit.ID,
                         Attacker = brain.ID,
                         Damage = damagedone,
-                        DamageContext = 0
+                        DamageContext = (int)DamageType.AssaultRifle
                       };
                       hurt.Context = (byte)(SyncContext.ServerSim | SyncContext.ClientSim);
 
