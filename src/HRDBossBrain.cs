@@ -1162,9 +1162,9 @@ public class HRDBossBrain : HRDEntityBrain {
 
             KillSyncData xs = new KillSyncData();
             xs.ID = cachedid;
-            // This context number must match whatever the receiver of KillSyncData expects. The
-            // attack sync below uses 12.
-            xs.Context = 26;
+            // This context must match whatever the receiver of KillSyncData expects. The attack
+            // sync below uses ClientSync | ServerSim.
+            xs.Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim);
             Singleton<HRDNetManager>.Instance.SendCompactMessage(xs);
 
             // The 2 second delay leaves time for the death animation before the object, and
@@ -1269,7 +1269,7 @@ public class HRDBossBrain : HRDEntityBrain {
                 // The attack state is sent as a byte so a ghost can enter the same Primary,
                 // Secondary or Tertiary pattern.
                 rs.AttackType = (byte)attackstate;
-                rs.Context = 12;
+                rs.Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim);
                 net.SendCompactMessage(rs);
 
                 Machine.StopTravel(false);
