@@ -454,7 +454,7 @@ public class HRDShotgun : MonoBehaviour, iHRDWeapon {
 
     public void LevelUp() {
         // This caps the level at Three, the highest Level value.
-        if ((int)CurrentLevel < 3) {
+        if (CurrentLevel < Level.Three) {
             CurrentLevel = CurrentLevel + 1;
         }else {
             return;

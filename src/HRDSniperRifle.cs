@@ -238,7 +238,7 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
     }
 
     public void LevelUp() {
-        if ((int)CurrentLevel < 3) {
+        if (CurrentLevel < Level.Three) {
             CurrentLevel = CurrentLevel + 1;
         }else {
             return;
