@@ -194,7 +194,7 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
                             DamageSyncData data = new DamageSyncData {
                                 ID = hit_data.ID,
                                 Attacker = brain.ID,
-                                Damage = (short)damage,
+                                Damage = damage,
                                 DamageContext = (int)DamageType.SniperRifle,
                             };
 
