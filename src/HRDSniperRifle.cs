@@ -118,12 +118,12 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
 
         
 
-        var fxForAssaultRifle = Core.FindChildByName("weapon_fx", transform);
-        if (fxForAssaultRifle != null) {
+        var fxForSniperRifle = Core.FindChildByName("weapon_fx", transform);
+        if (fxForSniperRifle != null) {
 
-            weaponflash = fxForAssaultRifle.GetComponent<ParticleSystem>();
-            gunLine = fxForAssaultRifle.GetComponent<LineRenderer>();
-            gunAudio = fxForAssaultRifle.GetComponent<AudioSource>();
+            weaponflash = fxForSniperRifle.GetComponent<ParticleSystem>();
+            gunLine = fxForSniperRifle.GetComponent<LineRenderer>();
+            gunAudio = fxForSniperRifle.GetComponent<AudioSource>();
 
             if (gunAudio != null) {
                 gunAudio.clip = HRDSoundManager.Instance.GetWeaponSound(soundFXtype);
