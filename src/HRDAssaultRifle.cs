@@ -233,14 +233,14 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
 
                     }
 
-                    HRDEntityData alien = hitTarget[i] as HRDEntityData;
+                    HRDEntityData hitEntity = hitTarget[i] as HRDEntityData;
                     if (isPlayer != null && hit.ID == Singleton<HRDNetManager>.Instance.Handler.ControlID)
                     {
                       Vector3 local = hit.transform.position;
 
                       local.y = start.y;
-                      short newHealth = (short)(alien.Health - damagedone);
-                      alien.Health = (short)Mathf.Max(0, newHealth);
+                      short newHealth = (short)(hitEntity.Health - damagedone);
+                      hitEntity.Health = (short)Mathf.Max(0, newHealth);
                     }
                   }
                   if (gunLine != null)
