@@ -355,11 +355,11 @@ public class HRDShotgun : MonoBehaviour, iHRDWeapon {
 
                             resultmonobehaviour = hit_data.GetComponent<HRDPlayerBrain>();
 
-                            var compundestinationposition = hit_data.transform.position;
-                            compundestinationposition.y = 1.3f;
+                            var targetposition = hit_data.transform.position;
+                            targetposition.y = 1.3f;
                             // This is the line-of-sight check. Only a target whose own collider is
                             // the first thing hit takes damage, so cover blocks pellets.
-                            if (Physics.Raycast(raystart, (compundestinationposition - raystart).normalized ,out raycasthit)) {
+                            if (Physics.Raycast(raystart, (targetposition - raystart).normalized ,out raycasthit)) {
                                 if (raycasthit.collider.gameObject == hit_data.gameObject) {
 
                                     var distance = raycasthit.distance;
