@@ -222,7 +222,7 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
                         ID = hit.ID,
                         Attacker = brain.ID,
                         Damage = damagedone,
-                        DamageContext = 0
+                        DamageContext = (int)DamageType.AssaultRifle
                       };
                       hurt.Context = (byte)(SyncContext.ServerSim | SyncContext.ClientSim);
 
@@ -233,14 +233,14 @@ public class HRDAssaultRifle : MonoBehaviour, iHRDWeapon
 
                     }
 
-                    HRDEntityData alien = hitTarget[i] as HRDEntityData;
+                    HRDEntityData hitEntity = hitTarget[i] as HRDEntityData;
                     if (isPlayer != null && hit.ID == Singleton<HRDNetManager>.Instance.Handler.ControlID)
                     {
                       Vector3 local = hit.transform.position;
 
                       local.y = start.y;
-                      short newHealth = (short)(alien.Health - damagedone);
-                      alien.Health = (short)Mathf.Max(0, newHealth);
+                      short newHealth = (short)(hitEntity.Health - damagedone);
+                      hitEntity.Health = (short)Mathf.Max(0, newHealth);
                     }
                   }
                   if (gunLine != null)

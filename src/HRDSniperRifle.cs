@@ -118,12 +118,12 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
 
         
 
-        var fxForAssaultRifle = Core.FindChildByName("weapon_fx", transform);
-        if (fxForAssaultRifle != null) {
+        var fxForSniperRifle = Core.FindChildByName("weapon_fx", transform);
+        if (fxForSniperRifle != null) {
 
-            weaponflash = fxForAssaultRifle.GetComponent<ParticleSystem>();
-            gunLine = fxForAssaultRifle.GetComponent<LineRenderer>();
-            gunAudio = fxForAssaultRifle.GetComponent<AudioSource>();
+            weaponflash = fxForSniperRifle.GetComponent<ParticleSystem>();
+            gunLine = fxForSniperRifle.GetComponent<LineRenderer>();
+            gunAudio = fxForSniperRifle.GetComponent<AudioSource>();
 
             if (gunAudio != null) {
                 gunAudio.clip = HRDSoundManager.Instance.GetWeaponSound(soundFXtype);
@@ -194,7 +194,7 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
                             DamageSyncData data = new DamageSyncData {
                                 ID = hit_data.ID,
                                 Attacker = brain.ID,
-                                Damage = (short)damage,
+                                Damage = damage,
                                 DamageContext = (int)DamageType.SniperRifle,
                             };
 
@@ -238,7 +238,7 @@ public class HRDSniperRifle : MonoBehaviour, iHRDWeapon {
     }
 
     public void LevelUp() {
-        if ((int)CurrentLevel < 3) {
+        if (CurrentLevel < Level.Three) {
             CurrentLevel = CurrentLevel + 1;
         }else {
             return;
