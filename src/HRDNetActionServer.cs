@@ -32,21 +32,21 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
         string[] args = System.Environment.GetCommandLineArgs();
         if (args != null && args.Length > 2)
         {
-            string temp = Core.GetArgumentValue("-ip", args);
-            short aux;
-            string temp2 = Core.GetArgumentValue("-port", args);
-            if(!string.IsNullOrEmpty(temp2) && short.TryParse(temp2, out aux))
+            string ip = Core.GetArgumentValue("-ip", args);
+            short portNumber;
+            string port = Core.GetArgumentValue("-port", args);
+            if(!string.IsNullOrEmpty(port) && short.TryParse(port, out portNumber))
             {
-                IP = string.IsNullOrEmpty(temp) ? IP : temp;
-                Port = aux;
+                IP = string.IsNullOrEmpty(ip) ? IP : ip;
+                Port = portNumber;
             }
 
-            temp = Core.GetArgumentValue("-lobbyip", args);
-            temp2 = Core.GetArgumentValue("-lobbyport", args);
-            if (!string.IsNullOrEmpty(temp2) && short.TryParse(temp2, out aux))
+            ip = Core.GetArgumentValue("-lobbyip", args);
+            port = Core.GetArgumentValue("-lobbyport", args);
+            if (!string.IsNullOrEmpty(port) && short.TryParse(port, out portNumber))
             {
-                LobbyIP = string.IsNullOrEmpty(temp) ? LobbyIP : temp;
-                LobbyPort = aux;
+                LobbyIP = string.IsNullOrEmpty(ip) ? LobbyIP : ip;
+                LobbyPort = portNumber;
             }
         }
         _actClient = new NetworkClient();

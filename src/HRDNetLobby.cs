@@ -50,11 +50,11 @@ public class HRDNetLobby : iHRDNetServerBase
         string[] args = System.Environment.GetCommandLineArgs();
         if (args != null && args.Length > 2)
         {
-            string temp = Core.GetArgumentValue("-port", args);
-            short aux;
-            if (!string.IsNullOrEmpty(temp) && short.TryParse(temp, out aux))
+            string port = Core.GetArgumentValue("-port", args);
+            short portNumber;
+            if (!string.IsNullOrEmpty(port) && short.TryParse(port, out portNumber))
             {
-                Manager.Port = aux;
+                Manager.Port = portNumber;
             }
         }
 
