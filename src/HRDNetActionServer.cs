@@ -64,7 +64,7 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
 
     private void ChangeGameState(object sender, params object[] args)
     {
-        if ((HRDGameState)args[0] != 0)
+        if ((HRDGameState)args[0] != HRDGameState.Ingame)
         {
             Status = HRDGameStatus.GameOver;
         }
@@ -98,7 +98,7 @@ public class HRDNetActionServer : Singleton<HRDNetActionServer>
             try
             {
                 _actClient.Connect(LobbyIP, LobbyPort);
-                if (Status == 0)
+                if (Status == HRDGameStatus.NotConnected)
                     Status = HRDGameStatus.Standby;
             }
             catch (Exception)

@@ -262,7 +262,7 @@ public class HRDNetLobby : iHRDNetServerBase
                         response = LobbyResponse.InvalidLogin;
                 }
 
-                if(pr.Status == 2)
+                if(pr.Status == (byte)HRDGameStatus.Standby)
                 {
                     LobbyState state = new LobbyState();
                     state.Response = (byte)response;
@@ -292,7 +292,7 @@ public class HRDNetLobby : iHRDNetServerBase
             foreach (string nick in _connectedPlayers.Keys)
             {
                 NetworkConnection conn = _connectedPlayers[nick];
-                if (conn.isConnected && conn.lastError == NetworkError.Ok && _playerStats[nick].Status == 3)
+                if (conn.isConnected && conn.lastError == NetworkError.Ok && _playerStats[nick].Status == (byte)HRDGameStatus.Ready)
                 {
                     validConnections++;
                 }
@@ -479,7 +479,7 @@ public class HRDNetLobby : iHRDNetServerBase
             {
                 if (conn.lastError != NetworkError.Ok)
                 {
-                    _playerStats[nick].Status = 0;
+                    _playerStats[nick].Status = (byte)HRDGameStatus.NotConnected;
 
                     if (_timeoutplayers.ContainsKey(nick))
                     {
@@ -519,7 +519,7 @@ public class HRDNetLobby : iHRDNetServerBase
                         PlayerRegister pr = _playerStats[nick];
                         if (conn.isConnected && conn.lastError == NetworkError.Ok)
                         {
-                            if (pr.Status == 3)
+                            if (pr.Status == (byte)HRDGameStatus.Ready)
                             {
                                 if (conn.Send(HRDNetManager.NetCommand.StartGame, sgd))
                                 {

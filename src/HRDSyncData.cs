@@ -85,7 +85,7 @@ public abstract class HRDEntityData : HRDSyncData
 	{
 		Health = CurrentMaxHealth = InitialMaxHealth;
 		_inventory.Clear();
-		InventoryContent = (InteractableRequrement) 0;
+		InventoryContent = InteractableRequrement.None;
 	}
 
 	public override HRDMessageBase GetSyncData()
