@@ -72,11 +72,11 @@ public class HRDNetClient : iHRDNetHandler {
 
             _client.RegisterHandler(MsgType.Connect, OnConnect);
             _client.RegisterHandler(NewAgentID.Flag, OnReceiveID);
-            _client.RegisterHandler(50, OnReceiveBucket);
-            _client.RegisterHandler((short)64, OnReceiveNicknameQuery);
-            _client.RegisterHandler((short)62, OnReceiveDisconnect);
+            _client.RegisterHandler(BucketSync.Flag, OnReceiveBucket);
+            _client.RegisterHandler(NicknameQuery.Flag, OnReceiveNicknameQuery);
+            _client.RegisterHandler(DisconnectCommand.Flag, OnReceiveDisconnect);
 
-            _client.RegisterHandler((short)54, OnReceiveBroadcastEvent);
+            _client.RegisterHandler(EventBroadcastData.Flag, OnReceiveBroadcastEvent);
 
 
             // The sync loop runs on the manager's MonoBehaviour because this handler is not one.
@@ -143,7 +143,7 @@ public class HRDNetClient : iHRDNetHandler {
             bucketSync.Messages.AddRange(_normalizedBucket);
             bucketSync.Messages.AddRange(_messageBucket.Values);
             if (bucketSync.Messages.Count > 0) {
-                _client.Send(50, bucketSync);
+                _client.Send(BucketSync.Flag, bucketSync);
             }
             _messageBucket.Clear();
         }
@@ -293,10 +293,10 @@ public class HRDNetClient : iHRDNetHandler {
             _deltaMap.Clear();
             _client.UnregisterHandler(MsgType.Connect);
             _client.UnregisterHandler(NewAgentID.Flag);
-            _client.UnregisterHandler(50);
-            _client.UnregisterHandler((short)62);
-            _client.UnregisterHandler((short)54);
-            _client.UnregisterHandler((short)64);
+            _client.UnregisterHandler(BucketSync.Flag);
+            _client.UnregisterHandler(DisconnectCommand.Flag);
+            _client.UnregisterHandler(EventBroadcastData.Flag);
+            _client.UnregisterHandler(NicknameQuery.Flag);
 
             _client.Disconnect();
             _client.Shutdown();
@@ -320,7 +320,7 @@ public class HRDNetClient : iHRDNetHandler {
                     pr.Nickname = HRDGameUtils.Settings.Nickname;
                     pr.WeaponType = (byte)HRDGameUtils.Settings.LastWeapon;
                     pr.ColorID = (byte)HRDGameUtils.Settings.LastColor;
-                    _client.Send((short)58, pr);
+                    _client.Send(PlayerRegister.Flag, pr);
                 }
             }
         }

@@ -72,10 +72,10 @@ public class HRDNetLobbyClient : iHRDNetHandler
         _lobbyClient.Configure(config, 20);
         // Message ids here must match what the lobby server sends: 59 login reply, 54 broadcast
         // event, 50 player list, 60 match start.
-        _lobbyClient.RegisterHandler(59, OnLobbyState);
-        _lobbyClient.RegisterHandler(54, OnReceiveBroadcastEvent);
-        _lobbyClient.RegisterHandler(50, OnReceiveBucket);
-        _lobbyClient.RegisterHandler(60, OnReceiveStartGame);
+        _lobbyClient.RegisterHandler(HRDNetManager.NetCommand.LobbyState, OnLobbyState);
+        _lobbyClient.RegisterHandler(HRDNetManager.NetCommand.BroadcastEvent, OnReceiveBroadcastEvent);
+        _lobbyClient.RegisterHandler(HRDNetManager.NetCommand.BucketSync, OnReceiveBucket);
+        _lobbyClient.RegisterHandler(HRDNetManager.NetCommand.StartGame, OnReceiveStartGame);
 
         Core.SubscribeEvent("Login", OnLogin);
         Core.SubscribeEvent("ChangeGameStatus", OnChangeGameStatus);
@@ -193,7 +193,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
             cmd.Model = SystemInfo.deviceModel;
             cmd.OS = SystemInfo.operatingSystem;
             cmd.Type = (byte)SystemInfo.deviceType;
-            _lobbyClient.Send(66, cmd);
+            _lobbyClient.Send(HRDNetManager.NetCommand.DeviceInfoCommand, cmd);
         }
     }
 
@@ -264,7 +264,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
         cmd.Status = (byte)_userstatus;
         cmd.WeaponType = (byte)_weapon;
         cmd.ColorID = (byte)_color;
-        _lobbyClient.Send(58, cmd);
+        _lobbyClient.Send(HRDNetManager.NetCommand.PlayerRegister, cmd);
     }
 
     void OnChangeGameStatus(object sender, object[] args)
@@ -292,7 +292,7 @@ public class HRDNetLobbyClient : iHRDNetHandler
         cmd.NewLogin = true;
         cmd.RejoinMatch = (bool)args[1];
 
-        _lobbyClient.Send(58, cmd);
+        _lobbyClient.Send(HRDNetManager.NetCommand.PlayerRegister, cmd);
     }
 
     public override string Name

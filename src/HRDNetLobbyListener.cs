@@ -55,7 +55,7 @@ public class HRDNetLobbyListener : iHRDNetHandler
         ConnectionConfig config = new ConnectionConfig();
         config.AddChannel(QosType.ReliableSequenced);
         _lobbyClient.Configure(config, 20);
-        _lobbyClient.RegisterHandler(50, OnReceiveBucket);
+        _lobbyClient.RegisterHandler(HRDNetManager.NetCommand.BucketSync, OnReceiveBucket);
     }
 
     void OnReceiveBucket(NetworkMessage netMsg)
@@ -98,7 +98,7 @@ public class HRDNetLobbyListener : iHRDNetHandler
         {
             RegisterListener cmd = new RegisterListener();
             registered = true;
-            _lobbyClient.Send(63, cmd);
+            _lobbyClient.Send(HRDNetManager.NetCommand.RegisterListener, cmd);
         }
     }
 }

@@ -425,7 +425,7 @@ public class HRDNetServer : iHRDNetServerBase
 		short flag = msg.GetFlag();
 
 		// Only cache these messages
-		if (flag == 52 || flag == (short)ObjectNetMessages.BroadcastEvent)
+		if (flag == KillSyncData.Flag || flag == (short)ObjectNetMessages.BroadcastEvent)
 		{
 			_cachedmessages.Add(msg);
 		}

@@ -366,22 +366,22 @@ class BucketSync : MessageBase {
                 case RememberTargetSyncData.Flag:
                     message = new RememberTargetSyncData();
                     break;
-                case 54:
+                case EventBroadcastData.Flag:
                     message = new EventBroadcastData();
                     break;
-                case 55:
+                case InteractableData.Flag:
                     message = new InteractableData();
                     break;
-                case 56:
+                case EntityRevive.Flag:
                     message = new EntityRevive();
                     break;
-                case 58:
+                case PlayerRegister.Flag:
                     message = new PlayerRegister();
                     break;
-                case 61:
+                case SimpleSyncEntityData.Flag:
                     message = new SimpleSyncEntityData();
                     break;
-                case 57:
+                case GameServerPing.Flag:
                     message = new GameServerPing();
                     break;
                 // An unknown flag is skipped without reading a body, so a following entry is read
