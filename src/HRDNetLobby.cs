@@ -143,7 +143,7 @@ public class HRDNetLobby : iHRDNetServerBase
         msg.ReadMessage(true, true);
 
         //checking for events coming from master (other player)
-        if ((msg.Context & 2) != 0)
+        if ((msg.Context & (byte)SyncContext.ServerSync) != 0)
         {
             SendToAll(msg.GetFlag(), msg);
         }
@@ -157,7 +157,7 @@ public class HRDNetLobby : iHRDNetServerBase
             arguments += s + ";";
         }
 
-        EventBroadcastData msg = new EventBroadcastData() { EventName = "SendChat", Arguments = arguments, Context = 6, ID = 0, OwnerID = 0 };
+        EventBroadcastData msg = new EventBroadcastData() { EventName = "SendChat", Arguments = arguments, Context = (byte)(SyncContext.ServerSync | SyncContext.ClientSync), ID = 0, OwnerID = 0 };
         SendToAll(HRDNetManager.NetCommand.BroadcastEvent, msg);
     }
 

@@ -93,7 +93,7 @@ public class HRDNetServer : iHRDNetServerBase
         EventBroadcastData broadcast_data = netMsg.ReadMessage<EventBroadcastData>();
         broadcast_data.ReadMessage(true, true);
 
-		if ((broadcast_data.Context & 2) != 0)
+		if ((broadcast_data.Context & (byte)SyncContext.ServerSync) != 0)
         {
             SendToAll(broadcast_data.GetFlag(), broadcast_data);
         }
