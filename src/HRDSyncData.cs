@@ -53,14 +53,14 @@ public abstract class HRDEntityData : HRDSyncData
 		}
 		set
 		{
-			short value2 = (short) Mathf.Clamp(value, 0, CurrentMaxHealth);
+			short clampedHealth = (short) Mathf.Clamp(value, 0, CurrentMaxHealth);
 
-			if (_currentHealth > value2)
+			if (_currentHealth > clampedHealth)
 			{
 				_healthChanged = true;
 			}
 
-			_currentHealth = value2;
+			_currentHealth = clampedHealth;
 		}
 	}
 
@@ -68,10 +68,10 @@ public abstract class HRDEntityData : HRDSyncData
 	{
 		get
 		{
-			bool val1 = _healthChanged;
+			bool changed = _healthChanged;
 			_healthChanged = false;
 
-			return val1;
+			return changed;
 		}
 	}
 
