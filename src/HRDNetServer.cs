@@ -142,7 +142,7 @@ public class HRDNetServer : iHRDNetServerBase
 		HRDSpawnItem item = Manager.GetSpawnItem(spawn_id);
 		if (item != null)
 		{
-			gobj = GameObject.Instantiate(item.ServerPrefab, position, rotation) as GameObject;
+			gobj = GameObject.Instantiate(item.ServerPrefab, position, rotation);
 
 			HRDSyncData data = gobj.GetComponent<HRDSyncData>();
 			if (data == null)
@@ -354,9 +354,9 @@ public class HRDNetServer : iHRDNetServerBase
 
     private void OnReceiveBucket(NetworkMessage netMsg)
     {        
-        BucketSync ncc = netMsg.ReadMessage<BucketSync>();
+        BucketSync bucket = netMsg.ReadMessage<BucketSync>();
 
-        foreach(HRDMessageBase message in ncc.Messages)
+        foreach(HRDMessageBase message in bucket.Messages)
         {
             ReadMessage(message);            
         }
