@@ -72,8 +72,8 @@ public class HRDNetPlayer : HRDEntityData {
             if (HRDNetClient.PlayerID != ID)
             {
                 Quaternion localRotation = this.transform.rotation;
-                Vector3 euler = this.TargetRotation * Vector3.forward;
-                this.TargetRotation = Quaternion.LookRotation(euler, Vector3.up);
+                Vector3 forward = this.TargetRotation * Vector3.forward;
+                this.TargetRotation = Quaternion.LookRotation(forward, Vector3.up);
 
                 float look_t = Time.deltaTime * PositionLerpFactor;
                 this.transform.rotation = Quaternion.Slerp(localRotation, this.TargetRotation, look_t);
@@ -112,8 +112,8 @@ public class HRDNetPlayer : HRDEntityData {
         {
             if (brain != null)
             {
-                Vector3 euler = TargetAim * Vector3.forward;
-                brain.SetAiming(euler);
+                Vector3 aim = TargetAim * Vector3.forward;
+                brain.SetAiming(aim);
             }
         }
 
