@@ -110,8 +110,8 @@ public class HRDNetLobby : iHRDNetServerBase
             {
                 w = System.IO.File.AppendText(filepath);
                 lastmessage = logString;
-                string lin = string.Format("{0}: ({2}) {1}", DateTime.Now, logString, type);
-                w.WriteLine(lin);
+                string line = string.Format("{0}: ({2}) {1}", DateTime.Now, logString, type);
+                w.WriteLine(line);
             }
             finally
             {
@@ -275,18 +275,18 @@ public class HRDNetLobby : iHRDNetServerBase
                 _playerStats[pr.Nickname] = pr;
             }
 
-            string backup = string.Empty;
+            string previousNickname = string.Empty;
             foreach (string name in _connectedPlayers.Keys)
             {
                 if (name != pr.Nickname && netMsg.conn == _connectedPlayers[name])
                 {
-                    backup = name;
-                    LogMessage(string.Format("Reconnecting player:{0} with new nickname:{1}", backup, pr.Nickname), LogType.Log);
+                    previousNickname = name;
+                    LogMessage(string.Format("Reconnecting player:{0} with new nickname:{1}", previousNickname, pr.Nickname), LogType.Log);
                 }
             }
-            _connectedPlayers.Remove(backup);
-            _playerStats.Remove(backup);
-            _timeoutplayers.Remove(backup);
+            _connectedPlayers.Remove(previousNickname);
+            _playerStats.Remove(previousNickname);
+            _timeoutplayers.Remove(previousNickname);
 
             int validConnections = 0;
             foreach (string nick in _connectedPlayers.Keys)
