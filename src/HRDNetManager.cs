@@ -185,11 +185,11 @@ public class HRDSpawnItem {
     /// </summary>
     public SyncContext Context {
         get {
-            SyncContext xcont = (ServerSynchronize ? SyncContext.ServerSync : 0);
-            xcont |= (ServerSimulated ? SyncContext.ServerSim : 0);
-            xcont |= (ClientSynchronize ? SyncContext.ClientSync : 0);
-            xcont |= (ClientSimulated ? SyncContext.ClientSim : 0);
-            return xcont;
+            SyncContext context = (ServerSynchronize ? SyncContext.ServerSync : 0);
+            context |= (ServerSimulated ? SyncContext.ServerSim : 0);
+            context |= (ClientSynchronize ? SyncContext.ClientSync : 0);
+            context |= (ClientSimulated ? SyncContext.ClientSim : 0);
+            return context;
         }
     }
 }

@@ -124,10 +124,10 @@ public abstract class iHRDNetHandler {
                 continue;
             }
 
-            var dtu = new Unitilities.Tuples.Tuple<ulong, short>(sid, current.GetFlag());
+            var deltaKey = new Unitilities.Tuples.Tuple<ulong, short>(sid, current.GetFlag());
             // The first state of an object is always sent; later ones only when ComputeDelta
             // reports a change. The stored state is replaced either way.
-            if (_deltaMap.TryGetValue(dtu, out delta)) {
+            if (_deltaMap.TryGetValue(deltaKey, out delta)) {
                 if(current.ComputeDelta(delta)) {
                     _normalizedBucket.Add(current);
                 }
@@ -135,7 +135,7 @@ public abstract class iHRDNetHandler {
             else {
                 _normalizedBucket.Add(current);
             }
-            _deltaMap[dtu] = current;
+            _deltaMap[deltaKey] = current;
         }
     }
 
@@ -556,8 +556,8 @@ public class RememberTargetSyncData : HRDMessageBase {
     }
 
     public override void ReadMessage(bool updateobj, bool force) {
-        var iman = HRDNetManager.Instance.Handler;
-        var sobj = iman.GetSyncObject(ID);
+        var handler = HRDNetManager.Instance.Handler;
+        var sobj = handler.GetSyncObject(ID);
         if (sobj != null) {
             var brain = sobj.GetComponent<HRDEntityBrain>();
             if (brain != null) {
