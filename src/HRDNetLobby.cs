@@ -50,11 +50,11 @@ public class HRDNetLobby : iHRDNetServerBase
         string[] args = System.Environment.GetCommandLineArgs();
         if (args != null && args.Length > 2)
         {
-            string temp = Core.GetArgumentValue("-port", args);
-            short aux;
-            if (!string.IsNullOrEmpty(temp) && short.TryParse(temp, out aux))
+            string port = Core.GetArgumentValue("-port", args);
+            short portNumber;
+            if (!string.IsNullOrEmpty(port) && short.TryParse(port, out portNumber))
             {
-                Manager.Port = aux;
+                Manager.Port = portNumber;
             }
         }
 
@@ -110,8 +110,8 @@ public class HRDNetLobby : iHRDNetServerBase
             {
                 w = System.IO.File.AppendText(filepath);
                 lastmessage = logString;
-                string lin = string.Format("{0}: ({2}) {1}", DateTime.Now, logString, type);
-                w.WriteLine(lin);
+                string line = string.Format("{0}: ({2}) {1}", DateTime.Now, logString, type);
+                w.WriteLine(line);
             }
             finally
             {
@@ -143,7 +143,7 @@ public class HRDNetLobby : iHRDNetServerBase
         msg.ReadMessage(true, true);
 
         //checking for events coming from master (other player)
-        if ((msg.Context & 2) != 0)
+        if ((msg.Context & (byte)SyncContext.ServerSync) != 0)
         {
             SendToAll(msg.GetFlag(), msg);
         }
@@ -157,7 +157,7 @@ public class HRDNetLobby : iHRDNetServerBase
             arguments += s + ";";
         }
 
-        EventBroadcastData msg = new EventBroadcastData() { EventName = "SendChat", Arguments = arguments, Context = 6, ID = 0, OwnerID = 0 };
+        EventBroadcastData msg = new EventBroadcastData() { EventName = "SendChat", Arguments = arguments, Context = (byte)(SyncContext.ServerSync | SyncContext.ClientSync), ID = 0, OwnerID = 0 };
         SendToAll(HRDNetManager.NetCommand.BroadcastEvent, msg);
     }
 
@@ -262,7 +262,7 @@ public class HRDNetLobby : iHRDNetServerBase
                         response = LobbyResponse.InvalidLogin;
                 }
 
-                if(pr.Status == 2)
+                if(pr.Status == (byte)HRDGameStatus.Standby)
                 {
                     LobbyState state = new LobbyState();
                     state.Response = (byte)response;
@@ -275,24 +275,24 @@ public class HRDNetLobby : iHRDNetServerBase
                 _playerStats[pr.Nickname] = pr;
             }
 
-            string backup = string.Empty;
+            string previousNickname = string.Empty;
             foreach (string name in _connectedPlayers.Keys)
             {
                 if (name != pr.Nickname && netMsg.conn == _connectedPlayers[name])
                 {
-                    backup = name;
-                    LogMessage(string.Format("Reconnecting player:{0} with new nickname:{1}", backup, pr.Nickname), LogType.Log);
+                    previousNickname = name;
+                    LogMessage(string.Format("Reconnecting player:{0} with new nickname:{1}", previousNickname, pr.Nickname), LogType.Log);
                 }
             }
-            _connectedPlayers.Remove(backup);
-            _playerStats.Remove(backup);
-            _timeoutplayers.Remove(backup);
+            _connectedPlayers.Remove(previousNickname);
+            _playerStats.Remove(previousNickname);
+            _timeoutplayers.Remove(previousNickname);
 
             int validConnections = 0;
             foreach (string nick in _connectedPlayers.Keys)
             {
                 NetworkConnection conn = _connectedPlayers[nick];
-                if (conn.isConnected && conn.lastError == NetworkError.Ok && _playerStats[nick].Status == 3)
+                if (conn.isConnected && conn.lastError == NetworkError.Ok && _playerStats[nick].Status == (byte)HRDGameStatus.Ready)
                 {
                     validConnections++;
                 }
@@ -479,7 +479,7 @@ public class HRDNetLobby : iHRDNetServerBase
             {
                 if (conn.lastError != NetworkError.Ok)
                 {
-                    _playerStats[nick].Status = 0;
+                    _playerStats[nick].Status = (byte)HRDGameStatus.NotConnected;
 
                     if (_timeoutplayers.ContainsKey(nick))
                     {
@@ -519,7 +519,7 @@ public class HRDNetLobby : iHRDNetServerBase
                         PlayerRegister pr = _playerStats[nick];
                         if (conn.isConnected && conn.lastError == NetworkError.Ok)
                         {
-                            if (pr.Status == 3)
+                            if (pr.Status == (byte)HRDGameStatus.Ready)
                             {
                                 if (conn.Send(HRDNetManager.NetCommand.StartGame, sgd))
                                 {

@@ -93,7 +93,7 @@ public class HRDNetServer : iHRDNetServerBase
         EventBroadcastData broadcast_data = netMsg.ReadMessage<EventBroadcastData>();
         broadcast_data.ReadMessage(true, true);
 
-		if ((broadcast_data.Context & 2) != 0)
+		if ((broadcast_data.Context & (byte)SyncContext.ServerSync) != 0)
         {
             SendToAll(broadcast_data.GetFlag(), broadcast_data);
         }
@@ -142,7 +142,7 @@ public class HRDNetServer : iHRDNetServerBase
 		HRDSpawnItem item = Manager.GetSpawnItem(spawn_id);
 		if (item != null)
 		{
-			gobj = GameObject.Instantiate(item.ServerPrefab, position, rotation) as GameObject;
+			gobj = GameObject.Instantiate(item.ServerPrefab, position, rotation);
 
 			HRDSyncData data = gobj.GetComponent<HRDSyncData>();
 			if (data == null)
@@ -354,9 +354,9 @@ public class HRDNetServer : iHRDNetServerBase
 
     private void OnReceiveBucket(NetworkMessage netMsg)
     {        
-        BucketSync ncc = netMsg.ReadMessage<BucketSync>();
+        BucketSync bucket = netMsg.ReadMessage<BucketSync>();
 
-        foreach(HRDMessageBase message in ncc.Messages)
+        foreach(HRDMessageBase message in bucket.Messages)
         {
             ReadMessage(message);            
         }
@@ -425,7 +425,7 @@ public class HRDNetServer : iHRDNetServerBase
 		short flag = msg.GetFlag();
 
 		// Only cache these messages
-		if (flag == 52 || flag == (short)ObjectNetMessages.BroadcastEvent)
+		if (flag == KillSyncData.Flag || flag == (short)ObjectNetMessages.BroadcastEvent)
 		{
 			_cachedmessages.Add(msg);
 		}
