@@ -413,7 +413,7 @@ public class HRDNetServer : iHRDNetServerBase
 
 			KillSyncData removeobjdata = new KillSyncData();
 			removeobjdata.ID = playerID;
-			removeobjdata.Context = 26;
+			removeobjdata.Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim);
 
 			_syncObjectMap.Remove(playerID);
 			Singleton<HRDNetManager>.Instance.SendCompactMessage(removeobjdata);
