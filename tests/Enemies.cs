@@ -186,6 +186,15 @@ public class Enemies
             Assert.False(minion.GetComponent<CapsuleCollider>().enabled);
             Assert.Equal(2, kills.Calls.Count);
         }
+
+        // A turret holding its target's look rotation with the other sign is facing it: it attacks.
+        var player = Manager.GetSyncObject(peer.ID).transform;
+        var facing = EnemyWorld.Spawn<HRDTurretBrain>(HRDSpawnID.Enemy_Turret, player.position.x + 8f, player.position.z);
+        var away = player.position - facing.transform.position;
+        away.y = 0f;
+        var look = Quaternion.LookRotation(away, Vector3.up);
+        facing.transform.rotation = new Quaternion(-look.x, -look.y, -look.z, -look.w);
+        World.StepUntil(() => facing.CurrentState == StateType.AttackPrimary, 5f, 0.1f);
         Assert.Empty(EngineLoop.Exceptions);
     }
 

@@ -99,12 +99,12 @@ namespace UnityEngine
 
         static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-        // Angle in degrees between two rotations, always non-negative.
+        // Angle in degrees between two rotations, always non-negative; q and -q are the same rotation.
         public static float Angle(Quaternion a, Quaternion b)
         {
-            float dot = Dot(a, b);
+            float dot = Math.Abs(Dot(a, b));
             if (dot > 1f - 0.000001f) return 0f;
-            return (float)(Math.Acos(Math.Min(Math.Abs(dot), 1f)) * 2.0 * 180.0 / Math.PI);
+            return (float)(Math.Acos(Math.Min(dot, 1f)) * 2.0 * 180.0 / Math.PI);
         }
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
