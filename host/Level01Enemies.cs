@@ -294,6 +294,9 @@ public static partial class HostScenes
         {
             EnemyData<HRDNetBoss>(go, 1500);
             var animator = EnemyBody(go, server);
+            // The ghost's Dead state stops travel too; with no destination its agent moves nothing.
+            if (!server)
+                go.AddComponent<NavMeshAgent>();
             var brain = go.AddComponent<HRDBossBrain>();
             brain.IsGhost = !server;
             brain.animCtrl = animator;

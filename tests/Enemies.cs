@@ -110,10 +110,11 @@ static class EnemyWorld
             World.StepUntil(() => { Net.Update(); return condition(); }, seconds);
         }
 
-        /// <summary>Steps simulated seconds in tenths, serving the client meanwhile.</summary>
+        /// <summary>Steps simulated seconds in tenths, serving the client meanwhile; each tenth waits a
+        /// moment of real time, so what either side sent has arrived by the next.</summary>
         public void Play(float seconds)
         {
-            for (int i = 0; i < seconds * 10; i++) { Net.Update(); World.Step(1, 0.1f); }
+            for (int i = 0; i < seconds * 10; i++) { Net.Update(); World.Step(1, 0.1f); System.Threading.Thread.Sleep(5); }
         }
 
         public void Send(bool force, params HRDMessageBase[] messages)
@@ -458,6 +459,19 @@ public class Enemies
         server.Send(false, EnemyWorld.State(Turret, HRDSpawnID.Enemy_Turret, StateType.Idle, -6f, 6f));
         server.Play(0.2f);
         Assert.True(turret.transform.Find("Head").gameObject.activeSelf);
+
+        // The boss's ghost enters Dead as the server's does and goes with the kill message after it.
+        const ulong Boss = 24;
+        server.Send(false, EnemyWorld.State(Boss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 12f));
+        server.Until(() => Manager.GetSyncObject(Boss) != null);
+        var boss = Manager.GetSyncObject(Boss).GetComponent<HRDBossBrain>();
+        server.Send(false, EnemyWorld.State(Boss, HRDSpawnID.Enemy_BossA, StateType.Dead, 0f, 12f),
+            new KillSyncData { ID = Boss, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) });
+        server.Play(0.2f);
+        Assert.Equal(StateType.Dead, boss.CurrentState);
+        Assert.Null(Manager.GetSyncObject(Boss));
+        server.Play(2.5f);
+        Assert.True(boss == null);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
