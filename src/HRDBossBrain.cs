@@ -342,7 +342,7 @@ public class HRDBossBrain : HRDEntityBrain {
         {
             // Each shot advances the target rotation, so consecutive shots alternate between
             // targets.
-            var target = targets[targetIndex];
+            var target = targets[targetIndex % targets.Length];
 
             // Create the tracker group orb
             GameObject attack = Instantiate(st.Prefab, transform.position + bossAttackHeightOffset, Quaternion.identity);
@@ -727,7 +727,7 @@ public class HRDBossBrain : HRDEntityBrain {
         if (instruction.missileDamage <= 0) { Debug.LogError("Malformed Hot Potato instruction, \"Missile Damage On Hit\" value must be more than 0"); error = true; }
         if (error) { yield break; }
 
-        Transform target = targets[targetIndex];
+        Transform target = targets[targetIndex % targets.Length];
         // The aim is fixed at launch from the boss toward the target. After that, the missile's
         // own homing takes over.
         Vector3 direction = target.position - transform.position;
@@ -910,7 +910,7 @@ public class HRDBossBrain : HRDEntityBrain {
         if (instruction.delayBeforeDealingDamage <= 0f) { Debug.LogError("Malformed Bullet Rain instruction, \"Warning Duration\" value must be more than 0"); error = true; }
         if (error) { yield break; }
         BulletReticleController reticle = bulletReticles[GetNewBulletReticleIndex()];
-        var target = targets[targetIndex];
+        var target = targets[targetIndex % targets.Length];
         // This uses the airborne offset, not the grounded one, so the reticle sits 1.3 units above
         // the target's position at the moment of the call.
         reticle.transform.position = target.position + bossAttackHeightOffset;
@@ -933,7 +933,7 @@ public class HRDBossBrain : HRDEntityBrain {
         if (instruction.delayBeforeDealingDamage <= 0f) { Debug.LogError("Malformed Hot On Your Heels instruction, \"Warning Duration\" value must be more than 0"); error = true; }
         if (error) { yield break; }
         BulletReticleController reticle = bulletReticles[GetNewBulletReticleIndex()];
-        var target = targets[targetIndex];
+        var target = targets[targetIndex % targets.Length];
         reticle.PrepareAttack(instruction.radius);
         // Chasing and timing are handed over to the reticle itself. This coroutine ends right
         // away.

@@ -344,6 +344,16 @@ public class Enemies
             Assert.True(Vector3.Dot((line.GetPosition(1) - line.GetPosition(0)).normalized, laser.transform.forward) > 0.99f);
         }
         server.Play(5f);
+
+        // A pattern on one target still running when one on two targets starts: its last attack,
+        // the hot potato, still goes at its own target.
+        server.Send(false, EnemyWorld.State(Boss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 6f));
+        attack(StateType.AttackPrimary, new[] { EnemyWorld.Me });
+        server.Play(4f);
+        server.Send(false, EnemyWorld.State(Boss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 6f));
+        attack(StateType.AttackSecondary, new[] { EnemyWorld.Me, EnemyWorld.GeneratorID });
+        server.Until(() => Object.FindObjectsOfType<HRDMissileController>().Any(m => m.isHoming
+            && Vector3.Dot(m.transform.forward, (player.transform.position - m.transform.position).normalized) > 0.9f), 2f);
         Assert.Empty(EngineLoop.Exceptions);
         Assert.True(player.Health < 10000);
 
