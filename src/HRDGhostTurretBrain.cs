@@ -85,14 +85,18 @@ public class HRDGhostTurretBrain : HRDEntityBrain
 		
 	}
 	
+	void Awake ()
+	{
+		// Gathered before Start, since the state read into a freshly spawned ghost comes first.
+		Weapons = GetComponents<iHRDWeapon> ();
+	}
+
 	/// <summary>
 	/// Start this instance.
 	/// </summary>
 	void Start ()
 	{
 		InitializeBrain ();
-		
-		Weapons = GetComponents<iHRDWeapon> ();
 		
 		ChangeState (StateType.Navigate);
 		

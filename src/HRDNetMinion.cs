@@ -37,11 +37,15 @@ public class HRDNetMinion : HRDEntityData {
         }
     }
 
+    private void Awake()
+    {
+        // Found before Start, so the state read into a freshly spawned ghost reaches its brain.
+        this.brain = GetComponent<HRDEntityBrain>();
+    }
+
     private void Start()
     {
         this.TargetRotation = this.transform.rotation;
-
-        this.brain = GetComponent<HRDEntityBrain>();
 
         if (Singleton<HRDNetManager>.Instance.NetType == HRDNetType.Client)
         {

@@ -482,6 +482,16 @@ public class Enemies
         Assert.Null(Manager.GetSyncObject(Boss));
         server.Play(2.5f);
         Assert.True(boss == null);
+
+        // A minion's kill message before its Dead state: no ghost of it is left in the level.
+        const ulong Killed = 25;
+        server.Send(false, EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Navigate, 3f, 8f));
+        server.Until(() => Manager.GetSyncObject(Killed) != null);
+        server.Play(0.2f);
+        server.Send(false, new KillSyncData { ID = Killed, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
+            EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Dead, 3f, 8f));
+        server.Play(2.5f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetMinion>(), m => m.ID == Killed);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
