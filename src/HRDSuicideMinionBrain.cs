@@ -52,7 +52,8 @@ public class HRDSuicideMinionBrain : HRDEntityBrain
 
     public override bool IsAlive()
     {
-        return data.Health > 0;
+        // A drone that has rammed its target is Dead with its health left, and stays so.
+        return data.Health > 0 && CurrentState != StateType.Dead;
     }
 
     // Use this for initialization

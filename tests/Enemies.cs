@@ -165,6 +165,7 @@ public class Enemies
             var turret = EnemyWorld.Spawn<HRDTurretBrain>(HRDSpawnID.Enemy_Turret, -5f, 6f);
             var mech = EnemyWorld.Spawn<HRDMinionShooterBrain>(HRDSpawnID.Enemy_BabyDMech, 5f, 3f);
             World.Step();
+            ulong droneID = drone.GetEntityData().ID;
             var generator = GameObject.FindGameObjectWithTag(HostScenes.AlphaBaseTag).transform;
             mech.RequestChangeState(StateType.AttackPrimary, generator);
             mech.ChangeState(StateType.AttackSecondary);
@@ -174,7 +175,8 @@ public class Enemies
             bool minionShot = false, turretShot = false;
             World.StepUntil(() => (minionShot |= minion.CurrentState == StateType.AttackPrimary)
                 & (turretShot |= turret.CurrentState == StateType.AttackPrimary) & drone == null, 20f, 0.1f);
-            Assert.Contains(peer.Received, m => m is KillSyncData);
+            // Once blown up, the drone stays dead: one kill goes out for it.
+            Assert.Single(peer.Received, m => m is KillSyncData k && k.ID == droneID);
             Assert.Single(kills.Calls);
             var spawned = Object.FindObjectsOfType<HRDSuicideMinionBrain>().Select(b => b.GetEntityData());
             Assert.Contains(spawned, d => !d.IncludedInWave);
