@@ -20,6 +20,9 @@ public class HRDNetClient : iHRDNetHandler {
         private int _originalWidth = 1920;
         private int _originalHeight = 1080;
         private bool shuttingdown = false;
+        // The server still sends a killed enemy's last states after its kill message; they spawn
+        // no second ghost.
+        private HashSet<ulong> _killedIDs = new HashSet<ulong>();
 
         public override HRDNetStatus Status { get { return _status; } }
         public static ulong PlayerID = 0;
@@ -198,16 +201,19 @@ public class HRDNetClient : iHRDNetHandler {
 
         /// <summary>
         /// Applies one incoming message; for client-simulated or client-synced contexts, an unknown
-        /// ID with a valid spawn ID spawns and registers the object first.
+        /// ID that was not killed, with a valid spawn ID, spawns and registers the object first.
         /// </summary>
         private void ReadMessage(HRDMessageBase msg, bool forceupdate) {
             bool skipread = false;
             ulong id = msg.GetID();
             HRDSyncData sobj = null;
             SyncContext msgcxt = (SyncContext)msg.GetContext();
+            if (msg is KillSyncData) {
+                _killedIDs.Add(id);
+            }
 
             if ((msgcxt & SyncContext.ClientSim) != 0 || (msgcxt & SyncContext.ClientSync) != 0) {
-                if (!_syncObjectMap.ContainsKey(id)) {
+                if (!_syncObjectMap.ContainsKey(id) && !_killedIDs.Contains(id)) {
                     byte objectType = msg.GetSpawnID();
                     if (objectType != HRDMessageBase.INVALIDSPAWNID) {
                         GameObject go = SpawnObject((HRDSpawnID)objectType, Vector3.zero, Quaternion.identity);

@@ -466,7 +466,8 @@ public class Enemies
         server.Send(false, EnemyWorld.State(Drone, HRDSpawnID.Enemy_SuicideDrone, StateType.Dead, 1.5f, 2f));
         server.Play(2.5f);
         Assert.True(minion == null && drone == null);
-        Assert.True(player.Health < health);
+        int blast = health - player.Health;
+        Assert.True(blast > 0);
         Assert.Contains(server.Received, m => m is DamageSyncData d && d.ID == EnemyWorld.GeneratorID && d.DamageContext == (byte)DamageType.AreaDamage);
         server.Send(false, EnemyWorld.State(Turret, HRDSpawnID.Enemy_Turret, StateType.Idle, -6f, 6f));
         server.Play(0.2f);
@@ -494,6 +495,21 @@ public class Enemies
             EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Dead, 3f, 8f));
         server.Play(2.5f);
         Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetMinion>(), m => m.ID == Killed);
+
+        // The same for a boss, and a drone next to this player blows up once, as with its Dead state alone.
+        const ulong KilledBoss = 26, KilledDrone = 27;
+        server.Send(false, EnemyWorld.State(KilledBoss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 12f),
+            EnemyWorld.State(KilledDrone, HRDSpawnID.Enemy_SuicideDrone, StateType.Engaged, 1.5f, 2f));
+        server.Until(() => Manager.GetSyncObject(KilledBoss) != null && Manager.GetSyncObject(KilledDrone) != null);
+        server.Play(0.2f);
+        health = player.Health;
+        server.Send(false, new KillSyncData { ID = KilledBoss, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
+            EnemyWorld.State(KilledBoss, HRDSpawnID.Enemy_BossA, StateType.Dead, 0f, 12f),
+            new KillSyncData { ID = KilledDrone, Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim) },
+            EnemyWorld.State(KilledDrone, HRDSpawnID.Enemy_SuicideDrone, StateType.Dead, 1.5f, 2f));
+        server.Play(2.5f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetBoss>(), b => b.ID == KilledBoss);
+        Assert.Equal(blast, health - player.Health);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
