@@ -486,28 +486,23 @@ public class Enemies
         server.Play(2.5f);
         Assert.True(boss == null);
 
-        // A minion's kill message before its Dead state: no ghost of it is left in the level.
-        const ulong Killed = 25;
-        server.Send(false, EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Navigate, 3f, 8f));
-        server.Until(() => Manager.GetSyncObject(Killed) != null);
-        server.Play(0.2f);
-        server.Send(false, new KillSyncData { ID = Killed, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
-            EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Dead, 3f, 8f));
-        server.Play(2.5f);
-        Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetMinion>(), m => m.ID == Killed);
-
-        // The same for a boss, and a drone next to this player blows up once, as with its Dead state alone.
-        const ulong KilledBoss = 26, KilledDrone = 27;
-        server.Send(false, EnemyWorld.State(KilledBoss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 12f),
+        // A kill message before the Dead state: no ghost of a minion or a boss is left in the level,
+        // and a drone next to this player blows up once, as with its Dead state alone.
+        const ulong Killed = 25, KilledBoss = 26, KilledDrone = 27;
+        server.Send(false, EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Navigate, 3f, 8f),
+            EnemyWorld.State(KilledBoss, HRDSpawnID.Enemy_BossA, StateType.Navigate, 0f, 12f),
             EnemyWorld.State(KilledDrone, HRDSpawnID.Enemy_SuicideDrone, StateType.Engaged, 1.5f, 2f));
-        server.Until(() => Manager.GetSyncObject(KilledBoss) != null && Manager.GetSyncObject(KilledDrone) != null);
+        server.Until(() => new[] { Killed, KilledBoss, KilledDrone }.All(id => Manager.GetSyncObject(id) != null));
         server.Play(0.2f);
         health = player.Health;
-        server.Send(false, new KillSyncData { ID = KilledBoss, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
+        server.Send(false, new KillSyncData { ID = Killed, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
+            EnemyWorld.State(Killed, HRDSpawnID.Enemy_Minion, StateType.Dead, 3f, 8f),
+            new KillSyncData { ID = KilledBoss, Context = (byte)(SyncContext.ServerSync | SyncContext.ServerSim | SyncContext.ClientSim) },
             EnemyWorld.State(KilledBoss, HRDSpawnID.Enemy_BossA, StateType.Dead, 0f, 12f),
             new KillSyncData { ID = KilledDrone, Context = (byte)(SyncContext.ClientSync | SyncContext.ServerSim) },
             EnemyWorld.State(KilledDrone, HRDSpawnID.Enemy_SuicideDrone, StateType.Dead, 1.5f, 2f));
         server.Play(2.5f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetMinion>(), m => m.ID == Killed);
         Assert.DoesNotContain(Object.FindObjectsOfType<HRDNetBoss>(), b => b.ID == KilledBoss);
         Assert.Equal(blast, health - player.Health);
         Assert.Empty(EngineLoop.Exceptions);
